@@ -1,0 +1,143 @@
+// The player's commands (see DESIGN.md): each runs the frames it needs at 1/60 s and prints what it
+// shows. The tests drive the programs through this same runner.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public sealed class CommandRunner
+    {
+        public const float FrameSeconds = 1f / 60f;
+        private readonly TextWriter _output;
+        private bool _quit;
+
+        public CommandRunner(TextWriter output)
+        {
+            _output = output;
+            Runtime.Output = output;
+        }
+
+        public bool Finished => _quit || Runtime.QuitRequested;
+
+        /// <summary>Registers the named program's scenes and loads the first; false for an unknown program.</summary>
+        public bool Start(string program)
+        {
+            Runtime.Reset();
+            Runtime.ProductName = program;
+            string first;
+            switch (program)
+            {
+                case "lighthouse": first = Programs.Lighthouse(); break;
+                case "noodles": first = Programs.Noodles(); break;
+                case "viewer": first = Programs.Viewer(); break;
+                default: return false;
+            }
+            if (first is null) _output.WriteLine($"The {program} program's scenes are not in the build yet.");
+            else Runtime.LoadScene(first);
+            return true;
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count && !Finished; i++) Runtime.Step(FrameSeconds);
+        }
+
+        public void Run(string line)
+        {
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith('#')) return;
+            try { Execute(words[0], words.Skip(1).ToArray()); }
+            catch (Exception exception) when (exception is ArgumentException or FormatException or IndexOutOfRangeException)
+            {
+                _output.WriteLine($"{words[0]}: {exception.Message}");
+            }
+        }
+
+        private void Execute(string verb, string[] args)
+        {
+            switch (verb)
+            {
+                case "wait": Frames(Math.Max(1, (int)Math.Round(Number(args[0]) / FrameSeconds))); break;
+                case "key": InputFeed.Press(Key(args[0])); Frames(1); InputFeed.Release(Key(args[0])); Frames(1); break;
+                case "hold": InputFeed.Press(Key(args[0])); Frames(1); break;
+                case "release": InputFeed.Release(Key(args[0])); Frames(1); break;
+                case "mouse": InputFeed.MoveMouse(new Vector2(Number(args[0]), Number(args[1]))); Frames(1); break;
+                case "scroll": InputFeed.Scroll(new Vector2(0f, Number(args[0]))); Frames(1); break;
+                case "pointer": InputFeed.SetPointer(new Vector2(Number(args[0]), Number(args[1]))); Frames(1); break;
+                case "click": InputFeed.Press(Button(args)); Frames(1); InputFeed.Release(Button(args)); Frames(1); break;
+                case "press": InputFeed.Press(Button(args)); Frames(1); break;
+                case "lift": InputFeed.Release(Button(args)); Frames(1); break;
+                case "show": Show(); break;
+                case "inspect": Inspect(args[0], args.Length > 1 ? args[1] : null); break;
+                case "quit": _quit = true; break;
+                default: _output.WriteLine($"unknown command: {verb}"); break;
+            }
+        }
+
+        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+        private static string Key(string name) => InputFeed.IsKey(name) ? name : throw new ArgumentException($"no key named '{name}'");
+        private static string Button(string[] args) => (args.Length > 0 ? args[0] : "left") switch
+        {
+            "left" => "leftButton",
+            "right" => "rightButton",
+            var other => throw new ArgumentException($"no mouse button named '{other}'"),
+        };
+
+        private void Show()
+        {
+            Scene scene = SceneManager.GetActiveScene();
+            _output.WriteLine($"scene: {scene.name}");
+            _output.WriteLine($"cursor: {Cursor.lockState}{(Cursor.visible ? ", visible" : ", hidden")}");
+            foreach (string text in Texts.Shown()) _output.WriteLine($"text: {text}");
+        }
+
+        private void Inspect(string objectName, string componentName)
+        {
+            GameObject target = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include).FirstOrDefault(go => go.name == objectName);
+            if (!target)
+            {
+                _output.WriteLine($"inspect: no object named '{objectName}'");
+                return;
+            }
+            Component[] components = target.GetComponents<Component>();
+            if (componentName is null)
+            {
+                _output.WriteLine($"{target.name} ({(target.activeInHierarchy ? "active" : "inactive")}): {string.Join(", ", components.Select(c => c.GetType().Name))}");
+                return;
+            }
+            Component component = components.FirstOrDefault(c => c.GetType().Name == componentName);
+            if (!component)
+            {
+                _output.WriteLine($"inspect: {objectName} has no {componentName}");
+                return;
+            }
+            const BindingFlags Public = BindingFlags.Instance | BindingFlags.Public;
+            foreach (FieldInfo field in component.GetType().GetFields(Public))
+                _output.WriteLine($"{field.Name} = {Describe(field.GetValue(component))}");
+            foreach (PropertyInfo property in component.GetType().GetProperties(Public))
+            {
+                if (property.GetIndexParameters().Length > 0 || property.DeclaringType == typeof(Object)) continue;
+                object value;
+                try { value = property.GetValue(component); }
+                catch (TargetInvocationException) { continue; }
+                _output.WriteLine($"{property.Name} = {Describe(value)}");
+            }
+        }
+
+        private static string Describe(object value) => value switch
+        {
+            null => "null",
+            Object o => o ? o.name : "null",
+            float f => f.ToString(CultureInfo.InvariantCulture),
+            System.Collections.IEnumerable list and not string => $"[{string.Join(", ", list.Cast<object>().Select(Describe))}]",
+            _ => Convert.ToString(value, CultureInfo.InvariantCulture),
+        };
+    }
+}
