@@ -74,6 +74,9 @@ namespace Player
                 case "click": InputFeed.Press(Button(args)); Frames(1); InputFeed.Release(Button(args)); Frames(1); break;
                 case "press": InputFeed.Press(Button(args)); Frames(1); break;
                 case "lift": InputFeed.Release(Button(args)); Frames(1); break;
+                case "aim": Aim(string.Join(' ', args)); break;
+                case "button": _output.WriteLine(UiToolkit.Click(args[0]) || Ugui.Click(args[0]) ? $"clicked {args[0]}" : $"button: no button named '{args[0]}'"); Frames(1); break;
+                case "type": _output.WriteLine(Ugui.Type(args[0], string.Join(' ', args.Skip(1))) ? $"typed into {args[0]}" : $"type: no field named '{args[0]}'"); Frames(1); break;
                 case "show": Show(); break;
                 case "inspect": Inspect(args[0], args.Length > 1 ? args[1] : null); break;
                 case "quit": _quit = true; break;
@@ -89,6 +92,45 @@ namespace Player
             "right" => "rightButton",
             var other => throw new ArgumentException($"no mouse button named '{other}'"),
         };
+
+        /// <summary>
+        /// Turns the view to an object through the game's own look code: it feeds mouse deltas, watches
+        /// how far the main camera turns for them and corrects, a frame at a time.
+        /// </summary>
+        private void Aim(string objectName)
+        {
+            GameObject target = GameObject.Find(objectName);
+            if (!target || !Camera.main)
+            {
+                _output.WriteLine($"aim: no {(target ? "main camera" : $"object named '{objectName}'")}");
+                return;
+            }
+            Vector3 point = target.GetComponent<Renderer>() is { } renderer ? renderer.bounds.center : target.transform.position;
+            Vector2 gain = new(0.1f, 0.1f);
+            for (int frame = 0; frame < 240 && !Finished; frame++)
+            {
+                Vector2 error = AimError(point);
+                if (error.magnitude < 0.5f) break;
+                Vector2 delta = new(Mathf.Clamp(error.x / gain.x, -400f, 400f), Mathf.Clamp(error.y / gain.y, -400f, 400f));
+                InputFeed.MoveMouse(delta);
+                Frames(1);
+                Vector2 turned = error - AimError(point);
+                if (Mathf.Abs(delta.x) > 1f && Mathf.Abs(turned.x) > 0.01f) gain.x = Mathf.Abs(turned.x / delta.x) * Mathf.Sign(turned.x * delta.x);
+                if (Mathf.Abs(delta.y) > 1f && Mathf.Abs(turned.y) > 0.01f) gain.y = Mathf.Abs(turned.y / delta.y) * Mathf.Sign(turned.y * delta.y);
+            }
+            Frames(1);
+            _output.WriteLine($"aimed at {objectName}");
+        }
+
+        /// <summary>Yaw and pitch, in degrees, from the main camera's forward to the point; pitch is positive upward.</summary>
+        private static Vector2 AimError(Vector3 point)
+        {
+            Transform view = Camera.main.transform;
+            Vector3 local = view.InverseTransformDirection(point - view.position);
+            float yaw = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
+            float pitch = Mathf.Atan2(local.y, new Vector2(local.x, local.z).magnitude) * Mathf.Rad2Deg;
+            return new Vector2(yaw, pitch);
+        }
 
         private void Show()
         {

@@ -193,13 +193,13 @@ namespace LighthouseGame
             {
                 // This checks before changing any state, so the catch block only needs to undo the
                 // flags set here.
-                if (!Application.CanStreamedLevelBeLoaded(MainMenu.ScenePath))
+                if (!Application.CanStreamedLevelBeLoaded(KeeperMenu.ScenePath))
                     throw new InvalidOperationException("Main menu scene is not included in the build.");
                 _loading = true;
                 _session.MenuOpen = true;
                 _session.Player.LockCursor(false);
                 _archive.RecordBest(_session.Best);
-                SceneManager.LoadSceneAsync(MainMenu.ScenePath);
+                SceneManager.LoadSceneAsync(KeeperMenu.ScenePath);
                 // The pause is released after the load starts, with the cursor left unlocked;
                 // timeScale is restored for the next scene.
                 ReleasePause(false);

@@ -29,6 +29,11 @@ public sealed class ObservationDefinition
 public static class ObservationKernels
 {
     /// <summary>
+    /// Kind ids of the phenomena that ObservationVfx treats specially, each the index of its entry
+    /// in Catalog: aurora, meteors, waterspout, whirlpool, convoy lanterns and glowing tide.
+    /// </summary>
+    public const int TropicalCyclone=0,NonLinearWaves=1,VolatileSupercell=2,TurbulentStorm=3,CurrentsRiptide=5,WhiteSquall=7;
+    /// <summary>
     /// Order matters: the array index is the kind, so inserting or reordering entries changes which
     /// Evaluate case and which placement distances each phenomenon gets.
     /// </summary>

@@ -148,7 +148,7 @@ public class ObservationDirector : MonoBehaviour
         Session.Director.FreezePreview=false;CinematicEnvironment env=CinematicEnvironment.Active;
         // Preview uses a thunderstorm at 17.5 for kind 2 and clear weather at 21.5 for the rest,
         // with time frozen.
-        env.SetWeather(preview==2?CoastalWeather.Thunderstorm:CoastalWeather.Clear,true);
+        env.SetWeather(preview==2?CoastalWeather.Storm:CoastalWeather.Clear,true);
         env.SetHour(preview==2?17.5f:21.5f);env.AdvanceTime=false;
         if(preview==Effects.Length)
         {

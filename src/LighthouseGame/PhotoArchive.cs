@@ -107,9 +107,10 @@ namespace LighthouseGame
         {
             var keep = new HashSet<string>(Data.Photos.Select(photo => photo.Id));
             // Photos still listed in the backup manifest keep their images, so falling back to the
-            // backup never points at deleted files. A backup that fails to read throws here and
-            // skips the pruning.
-            if (File.Exists(_manifest + ".bak")) foreach (var photo in Ordered(Read(_manifest + ".bak").Photos)) keep.Add(photo.Id);
+            // backup never points at deleted files. A backup that fails to read skips the pruning;
+            // the photo is saved all the same.
+            try { if (File.Exists(_manifest + ".bak")) foreach (var photo in Ordered(Read(_manifest + ".bak").Photos)) keep.Add(photo.Id); }
+            catch (Exception) { return; }
             foreach (string file in Directory.EnumerateFiles(_directory, "*.jpg")) { string id = Path.GetFileNameWithoutExtension(file); if (Guid.TryParseExact(id, "N", out Guid _) && !keep.Contains(id)) File.Delete(file); }
         }
     }

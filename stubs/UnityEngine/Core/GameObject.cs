@@ -82,7 +82,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                    if (needed is not null && GetComponent(needed) is null) AddComponent(needed);
+                    if (needed is { IsAbstract: false } && GetComponent(needed) is null) AddComponent(needed);
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.Attach(this);
             ComponentList.Add(component);
@@ -146,6 +146,8 @@ namespace UnityEngine
             }
             return Runtime.LoadedObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
         }
+
+        public static GameObject CreatePrimitive(PrimitiveType type) => Primitives.Create(type);
 
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => Runtime.LoadedObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
