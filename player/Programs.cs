@@ -4,8 +4,8 @@ namespace Player
 {
     public static class Programs
     {
-        public static string Lighthouse() => null;
-        public static string Noodles() => null;
-        public static string Viewer() => null;
+        public static string Lighthouse() => LighthouseScenes.Register();
+        public static string Noodles() => NoodleScenes.Register();
+        public static string Viewer() => ViewerScenes.Register();
     }
 }

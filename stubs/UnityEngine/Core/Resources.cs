@@ -15,21 +15,23 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
-        public static Object Load(string path, Type systemTypeInstance)
+        public static Object Load(string path, Type systemTypeInstance) => LoadFile(Path.Combine(Application.dataPath, "Resources"), path, systemTypeInstance);
+
+        internal static Object LoadFile(string root, string path, Type type)
         {
-            if (s_Loaded.TryGetValue((path, systemTypeInstance), out Object cached) && cached) return cached;
+            string basePath = Path.Combine(root, path);
+            if (s_Loaded.TryGetValue((basePath, type), out Object cached) && cached) return cached;
             const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
-            var extensions = (string[])systemTypeInstance.GetField("ResourceExtensions", Static)?.GetValue(null);
-            MethodInfo load = systemTypeInstance.GetMethod("FromResourceFile", Static, new[] { typeof(string) });
+            var extensions = (string[])type.GetField("ResourceExtensions", Static)?.GetValue(null);
+            MethodInfo load = type.GetMethod("FromResourceFile", Static, new[] { typeof(string) });
             if (extensions is null || load is null) return null;
-            string basePath = Path.Combine(Application.dataPath, "Resources", path);
             foreach (string extension in extensions)
             {
                 if (!File.Exists(basePath + extension)) continue;
                 var asset = (Object)load.Invoke(null, new object[] { basePath + extension });
-                if (asset is null || !systemTypeInstance.IsInstanceOfType(asset)) continue;
+                if (asset is null || !type.IsInstanceOfType(asset)) continue;
                 asset.name = Path.GetFileName(path);
-                return s_Loaded[(path, systemTypeInstance)] = asset;
+                return s_Loaded[(basePath, type)] = asset;
             }
             return null;
         }
@@ -57,5 +59,14 @@ namespace UnityEngine
         public string text => new UTF8Encoding(false).GetString(m_Bytes).TrimStart('\uFEFF');
         public byte[] bytes => m_Bytes;
         public override string ToString() => text;
+    }
+}
+
+namespace UnityEngine.StandIn
+{
+    /// <summary>Loads an asset that a scene would reference, from Assets/&lt;path&gt;.&lt;ext&gt;, as Resources.Load does for Assets/Resources.</summary>
+    public static class AssetFiles
+    {
+        public static T Load<T>(string path) where T : Object => (T)Resources.LoadFile(Application.dataPath, path, typeof(T));
     }
 }
