@@ -40,7 +40,11 @@ namespace Player
                 default: return false;
             }
             if (first is null) _output.WriteLine($"The {program} program's scenes are not in the build yet.");
-            else Runtime.LoadScene(first);
+            else
+            {
+                Runtime.LoadScene(first);
+                Frames(1);
+            }
             return true;
         }
 
@@ -77,6 +81,8 @@ namespace Player
                 case "aim": Aim(string.Join(' ', args)); break;
                 case "button": _output.WriteLine(UiToolkit.Click(args[0]) || Ugui.Click(args[0]) ? $"clicked {args[0]}" : $"button: no button named '{args[0]}'"); Frames(1); break;
                 case "type": _output.WriteLine(Ugui.Type(args[0], string.Join(' ', args.Skip(1))) ? $"typed into {args[0]}" : $"type: no field named '{args[0]}'"); Frames(1); break;
+                case "pick": _output.WriteLine(FileDialog.Pick(string.Join(' ', args)) ? $"picked {string.Join(' ', args)}" : "pick: no file dialog is open, or no such file"); Frames(1); break;
+                case "cancel": _output.WriteLine(FileDialog.Cancel() ? "cancelled the file dialog" : "cancel: no file dialog is open"); Frames(1); break;
                 case "show": Show(); break;
                 case "inspect": Inspect(args[0], args.Length > 1 ? args[1] : null); break;
                 case "quit": _quit = true; break;
@@ -112,14 +118,30 @@ namespace Player
                 Vector2 error = AimError(point);
                 if (error.magnitude < 0.5f) break;
                 Vector2 delta = new(Mathf.Clamp(error.x / gain.x, -400f, 400f), Mathf.Clamp(error.y / gain.y, -400f, 400f));
-                InputFeed.MoveMouse(delta);
-                Frames(1);
-                Vector2 turned = error - AimError(point);
+                Vector2 facing = Facing();
+                // Fed at about 5 degrees a frame, as a hand turns: a quicker turn tears a held object off its joint.
+                int frames = Mathf.Max(1, Mathf.CeilToInt((Mathf.Abs(delta.x * gain.x) + Mathf.Abs(delta.y * gain.y)) / 5f));
+                for (int part = 0; part < frames && !Finished; part++, frame++)
+                {
+                    InputFeed.MoveMouse(delta / frames);
+                    Frames(1);
+                }
+                // How far the view itself turned: unlike the change of the error, it does not mix yaw into pitch.
+                Vector2 turned = new(Mathf.DeltaAngle(facing.x, Facing().x), Facing().y - facing.y);
                 if (Mathf.Abs(delta.x) > 1f && Mathf.Abs(turned.x) > 0.01f) gain.x = Mathf.Abs(turned.x / delta.x) * Mathf.Sign(turned.x * delta.x);
                 if (Mathf.Abs(delta.y) > 1f && Mathf.Abs(turned.y) > 0.01f) gain.y = Mathf.Abs(turned.y / delta.y) * Mathf.Sign(turned.y * delta.y);
             }
             Frames(1);
             _output.WriteLine($"aimed at {objectName}");
+        }
+
+        /// <summary>The main camera's yaw and pitch, in degrees; pitch is positive upward.</summary>
+        private static Vector2 Facing()
+        {
+            Vector3 forward = Camera.main.transform.forward, up = Camera.main.transform.up;
+            // The heading: forward's level part, or up's when the view looks straight down or up.
+            Vector3 heading = forward * up.y - up * forward.y;
+            return new Vector2(Mathf.Atan2(heading.x, heading.z) * Mathf.Rad2Deg, (float)Math.Asin(Mathf.Clamp(forward.y, -1f, 1f)) * Mathf.Rad2Deg);
         }
 
         /// <summary>Yaw and pitch, in degrees, from the main camera's forward to the point; pitch is positive upward.</summary>
@@ -165,7 +187,8 @@ namespace Player
                 _output.WriteLine($"{field.Name} = {Describe(field.GetValue(component))}");
             foreach (PropertyInfo property in component.GetType().GetProperties(Public))
             {
-                if (property.GetIndexParameters().Length > 0 || property.DeclaringType == typeof(Object)) continue;
+                // material, materials and mesh are skipped: reading them makes the object its own copy.
+                if (property.GetIndexParameters().Length > 0 || property.DeclaringType == typeof(Object) || property.Name is "material" or "materials" or "mesh") continue;
                 object value;
                 try { value = property.GetValue(component); }
                 catch (TargetInvocationException) { continue; }

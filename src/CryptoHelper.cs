@@ -138,9 +138,12 @@ public static class CryptoHelper
                 offset,
                 fileBytes.Length - offset);
 
+            // Ordinal: the ciphertext after the separator decodes to arbitrary characters, and a
+            // culture-aware search misses the separator when the first of them is a combining mark.
             int separatorIndex =
             remaining.IndexOf(
-                SIGNATURE_SEPARATOR);
+                SIGNATURE_SEPARATOR,
+                StringComparison.Ordinal);
 
             if(separatorIndex < 0)
             {

@@ -77,6 +77,8 @@ public class Game : MonoBehaviour
         inputs.UI.Menu.performed += ctx => toggleMenu();
         taskDisplayer = this.GetComponent<TaskDisplayer>();
         taskManager = this.GetComponent<TaskManager>();
+        // The door count belongs to this run of the scene, so a restart counts from 0 again.
+        Door.DoorCount = 0;
     }
 
     void Start()
@@ -146,6 +148,8 @@ public class Game : MonoBehaviour
     // press of quit button
     public void Quit()
     {
+        // The menu stopped time; the main menu needs it running.
+        Time.timeScale = 1;
         SceneManager.LoadScene("MainMenu");
     }
 

@@ -13,9 +13,10 @@ public class InteractUI : MonoBehaviour
     private IInteractable interactable;
     private bool isEditing = false;
 
-    void Start()
+    void Awake()
     {
-        // Looked up by name once in Start; if nothing is found, the hints are simply not shown.
+        // Looked up by name once in Awake, which runs when the button is instantiated, before
+        // Setup; if nothing is found, the hints are simply not shown.
         GameObject textObj = GameObject.Find("Text_Mensage");
         if (textObj != null)
         {

@@ -84,8 +84,8 @@ public class MaterialUIManager : MonoBehaviour
         {
             InteractionModule module = FindModuleByTag(CenterRaycaster.currentTag);
 
-            // Uses currentModuleUI, which nothing resets, so after the panel closes, aiming again
-            // at the same tagged module does not reopen it.
+            // Compares against currentModuleUI, which ClosePanel resets, so aiming again at the same
+            // tagged module after the panel closed reopens it.
             if (module != null && module != currentModuleUI)
             {
                 currentModuleUI = module;
@@ -99,6 +99,7 @@ public class MaterialUIManager : MonoBehaviour
     private void ClosePanel()
     {
         currentModule = null;
+        currentModuleUI = null;
         currentInteractableUI = null;
 
         if (panelSlide != null)

@@ -176,6 +176,9 @@ public class ProjectConfigurationManager : MonoBehaviour
             target.moduleTag = string.IsNullOrEmpty(moduleTag)
                 ? FindModuleTagForRenderer(renderer)
                 : moduleTag;
+            // Its Awake captured the state before the tag was set, so no module matched: capture
+            // again now that the tag names the module.
+            target.CaptureOriginalState(changer);
         }
 
         if (string.IsNullOrEmpty(target.moduleTag))
@@ -183,7 +186,7 @@ public class ProjectConfigurationManager : MonoBehaviour
             target.moduleTag = FindModuleTagForRenderer(renderer);
         }
 
-        // The original state is captured only once per target, on first use.
+        // A target found in place keeps the original state it captured first.
         if (!target.HasOriginalState)
         {
             target.CaptureOriginalState(changer);

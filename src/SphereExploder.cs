@@ -41,6 +41,8 @@ public class SphereExploder : Exploder {
     void Start() {
         // Multiplied once, so inspector power is 200 times weaker than the force used.
         power *= 200;
+        // explosionTime counts from the spawn, so an exploder instantiated later still pushes.
+        explosionTime += Time.time;
         if (randomizeExplosionTime>0.01f)
         {
             // Delays the start by a random 0 to randomizeExplosionTime seconds.

@@ -151,7 +151,9 @@ public class UIPanelManager : MonoBehaviour
 
                 if (hintText != null && !isEditing && (!blockHintText))
                 {
-                    StartCoroutine(ShowHintNextFrame());
+                    // Written directly: a refresh coroutine started every frame switched the hint
+                    // off again each frame, so it never showed.
+                    hintText.text = "[ ESPAÇO ] Interagir";
                 }
 
                 // Returning here keeps the tag lookup from replacing the slot's panel in the same
@@ -176,7 +178,7 @@ public class UIPanelManager : MonoBehaviour
 
             if (hintText != null && !isEditing && (!blockHintText))
             {
-                StartCoroutine(ShowHintNextFrame());
+                hintText.text = "[ ESPAÇO ] Interagir";
             }
 
             return;

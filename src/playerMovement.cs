@@ -136,6 +136,12 @@ public class playerMovement : MonoBehaviour
         inputs.Player.Enable();
     }
 
+    // The actions stop with the player, so that one left behind by a scene load no longer grabs.
+    private void OnDisable()
+    {
+        inputs.Player.Disable();
+    }
+
     void Update()
     {
         controls();

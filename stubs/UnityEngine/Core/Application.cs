@@ -36,8 +36,15 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string persistentDataPath => Runtime.PersistentDataPath;
-        public static string temporaryCachePath => Runtime.TemporaryCachePath;
+        // As in Unity, the player makes both folders: they exist whenever the code reads them.
+        public static string persistentDataPath => Existing(Runtime.PersistentDataPath);
+        public static string temporaryCachePath => Existing(Runtime.TemporaryCachePath);
+
+        private static string Existing(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
 
         public static bool CanStreamedLevelBeLoaded(string levelName) => Runtime.HasScene(levelName);
 

@@ -157,10 +157,20 @@ namespace UnityEngine.StandIn
             if (area < 1e-12f) return Miss;
             face /= area;
             float side = Vector3.Dot(o - v0, face);
-            if (Math.Abs(side) < radius && OverTriangle(o, v0, v1, v2, face)) return Inside;
+            bool over = OverTriangle(o, v0, v1, v2, face);
+            if (Math.Abs(side) < radius - 1e-4f && over) return Inside;
             Vector3 shift = face * (side >= 0f ? radius : -radius);
             bool inside = false;
-            int result = Triangle(o, d, v0 + shift, v1 + shift, v2 + shift, true, ref t, ref normal);
+            // A sphere resting on the face (touching it within float noise) is held at once when it
+            // moves towards it; one moving away from the face's side never meets it.
+            float towards = Vector3.Dot(d, face) * side;
+            int result = towards > 0f ? Miss : Triangle(o, d, v0 + shift, v1 + shift, v2 + shift, true, ref t, ref normal);
+            if (result == Miss && towards < 0f && over && Math.Abs(side) < radius + 1e-4f && t > 0f)
+            {
+                t = 0f;
+                normal = side >= 0f ? face : -face;
+                result = Hit;
+            }
             void Take(int part)
             {
                 if (part == Inside) inside = true;

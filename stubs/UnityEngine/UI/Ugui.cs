@@ -93,11 +93,14 @@ namespace UnityEngine.StandIn
         // ---- finding objects as the pointer would ----
 
         // The first active object in scene order with that name (or ending in that path, "Card/Open")
-        // that a pointer can reach: no CanvasGroup above it stops raycasts.
+        // that a pointer can reach: no CanvasGroup above it stops raycasts. "Open#2" is the second
+        // such object, for the copies of one prefab.
         private static GameObject Find(string objectName, Func<GameObject, bool> accepts)
         {
+            int hash = objectName.LastIndexOf('#'), nth = 1;
+            if (hash > 0 && int.TryParse(objectName[(hash + 1)..], out int n) && n > 0) (nth, objectName) = (n, objectName[..hash]);
             string[] path = objectName.Trim('/').Split('/');
-            return SceneOrder(go => CanvasGroup.AllowsRaycasts(go)).FirstOrDefault(go => Named(go, path) && accepts(go));
+            return SceneOrder(go => CanvasGroup.AllowsRaycasts(go)).Where(go => Named(go, path) && accepts(go)).Skip(nth - 1).FirstOrDefault();
         }
 
         private static bool Named(GameObject go, string[] path)

@@ -1,0 +1,2 @@
+// Placeholder: the shader source is not in this repository.
+Shader "Keeper/MenuSea" { SubShader { Pass { Name "Copy" } Pass { Name "Sea" } } }

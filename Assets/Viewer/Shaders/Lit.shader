@@ -1,0 +1,2 @@
+// Placeholder: the shader source is not in this repository.
+Shader "Viewer/Lit" { SubShader { Pass { Name "Forward" } } }
