@@ -4,6 +4,7 @@ using LighthouseGame;
 using Player.Lighthouse;
 using UnityEngine;
 using UnityEngine.StandIn;
+using static Player.SceneKit;
 using static Player.Lighthouse.Kit;
 
 namespace Player

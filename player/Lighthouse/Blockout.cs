@@ -6,6 +6,7 @@
 using LighthouseGame;
 using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
+using static Player.SceneKit;
 using static Player.Lighthouse.Kit;
 
 namespace Player.Lighthouse

@@ -2,24 +2,12 @@
 // meshes, lights, audio sources and the assets a scene file would reference under Assets/Lighthouse.
 using UnityEngine;
 using UnityEngine.StandIn;
+using static Player.SceneKit;
 
 namespace Player.Lighthouse
 {
     internal static class Kit
     {
-        /// <summary>An empty object at a local position and rotation under its parent.</summary>
-        internal static GameObject Node(string name, Transform parent, Vector3 position, Vector3 euler = default)
-        {
-            var go = new GameObject(name);
-            if (parent) go.transform.SetParent(parent, false);
-            go.transform.localPosition = position;
-            go.transform.localRotation = Quaternion.Euler(euler);
-            return go;
-        }
-
-        internal static T Node<T>(string name, Transform parent, Vector3 position, Vector3 euler = default) where T : Component =>
-            Node(name, parent, position, euler).AddComponent<T>();
-
         /// <summary>A box that is drawn: a box mesh of its size, and no collider.</summary>
         internal static MeshRenderer Shape(string name, Transform parent, Vector3 position, Vector3 size, Material material, Vector3 euler = default)
         {

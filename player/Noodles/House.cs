@@ -11,6 +11,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static Player.SceneKit;
 using static Player.Noodles.Kit;
 
 namespace Player.Noodles

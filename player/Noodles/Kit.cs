@@ -7,24 +7,13 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static Player.SceneKit;
 
 namespace Player.Noodles
 {
     internal static class Kit
     {
         internal const int IgnoreRaycast = 2;
-
-        internal static GameObject Node(string name, Transform parent, Vector3 localPosition, Vector3 localEuler = default)
-        {
-            var go = new GameObject(name);
-            if (parent) go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            go.transform.localEulerAngles = localEuler;
-            return go;
-        }
-
-        internal static T Node<T>(string name, Transform parent, Vector3 localPosition, Vector3 localEuler = default) where T : Component =>
-            Node(name, parent, localPosition, localEuler).AddComponent<T>();
 
         /// <summary>A blockout box: a box collider of that size.</summary>
         internal static GameObject Box(string name, Transform parent, Vector3 localPosition, Vector3 size, Vector3 localEuler = default)

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.Video;
+using static Player.SceneKit;
 using static Player.Noodles.Kit;
 
 namespace Player.Noodles

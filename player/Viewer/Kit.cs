@@ -5,23 +5,12 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static Player.SceneKit;
 
 namespace Player.Viewer
 {
     internal static class Kit
     {
-        /// <summary>An object under its parent, at a local position.</summary>
-        internal static GameObject Node(string name, Transform parent, Vector3 position = default)
-        {
-            var go = new GameObject(name);
-            if (parent) go.transform.SetParent(parent, false);
-            go.transform.localPosition = position;
-            return go;
-        }
-
-        internal static T Node<T>(string name, Transform parent, Vector3 position = default) where T : Component =>
-            Node(name, parent, position).AddComponent<T>();
-
         /// <summary>A UI object (with a RectTransform) under its parent.</summary>
         internal static GameObject Ui(string name, Transform parent, bool active = true)
         {

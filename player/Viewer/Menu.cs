@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static Player.SceneKit;
 using static Player.Viewer.Kit;
 
 namespace Player.Viewer

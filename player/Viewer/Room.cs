@@ -10,6 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static Player.SceneKit;
 using static Player.Viewer.Kit;
 using Item = ProjectConfigurationManager.ConfiguredItem;
 
