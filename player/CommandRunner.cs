@@ -39,12 +39,8 @@ namespace Player
                 case "viewer": first = Programs.Viewer(); break;
                 default: return false;
             }
-            if (first is null) _output.WriteLine($"The {program} program's scenes are not in the build yet.");
-            else
-            {
-                Runtime.LoadScene(first);
-                Frames(1);
-            }
+            Runtime.LoadScene(first);
+            Frames(1);
             return true;
         }
 

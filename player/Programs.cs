@@ -1,5 +1,4 @@
-// The three programs' scene set-ups: each registers its scenes and returns the first to load, or
-// null while its scenes are not in the build.
+// The three programs' scene set-ups: each registers its scenes and returns the first to load.
 namespace Player
 {
     public static class Programs

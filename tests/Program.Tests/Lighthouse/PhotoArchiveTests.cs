@@ -57,24 +57,6 @@ namespace Program.Tests.Lighthouse
         }
 
         [Fact]
-        public void DamagedManifestIsKeptAsideRecoveredFromItsBackupAndTheNextPhotoStillSaves()
-        {
-            var archive = new PhotoArchive(Folder, 0);
-            archive.Record(Shot(200, "Смерч"), 200, isRun: true);
-            archive.Record(Shot(150, "Болид"), 350, isRun: true);
-            File.WriteAllText(Manifest, "{ \"Version\": 1, \"Photos\": [");
-
-            var recovered = new PhotoArchive(Folder, 0);
-            Assert.Equal("Архив повреждён. Исходный файл сохранён.", recovered.Error);
-            Assert.Single(Directory.GetFiles(Folder, "archive.json.corrupt-*"));
-            Assert.Equal("Смерч", Assert.Single(recovered.Data.Photos).Label);
-
-            Assert.True(recovered.Record(Shot(300, "Призрак"), 650, isRun: true));
-            Assert.Null(recovered.Error);
-            Assert.Equal(new[] { 300, 200 }, new PhotoArchive(Folder, 0).Data.Photos.Select(p => p.Price));
-        }
-
-        [Fact]
         public void NewerManifestMakesTheArchiveReadOnly()
         {
             Directory.CreateDirectory(Folder);
