@@ -12,7 +12,7 @@ namespace SimpleFileBrowser
         public delegate void OnSuccess(string[] paths);
         public delegate void OnCancel();
 
-        public enum PickMode { Files = 0, Folders = 1, FilesAndFolders = 2 }
+        public enum PickMode { Files = 0, Folders = 1 }
 
         public class Filter
         {

@@ -86,7 +86,6 @@ namespace UnityEngine
         private bool m_Paused;
         private readonly List<(AudioSourceCurveType type, AnimationCurve curve)> m_Curves = new();
         internal int m_OneShots;
-        internal AudioClip m_LastOneShot;
 
         public AudioClip clip
         {
@@ -170,7 +169,6 @@ namespace UnityEngine
             }
             if (!CanPlay()) return;
             m_OneShots++;
-            m_LastOneShot = clip;
         }
 
         private void OnEnable()
@@ -204,6 +202,5 @@ namespace UnityEngine.StandIn
     public static class AudioLog
     {
         public static int OneShots(AudioSource source) => source.m_OneShots;
-        public static AudioClip LastOneShot(AudioSource source) => source.m_LastOneShot;
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour Owner;
-        internal IEnumerator Routine;
-        internal string MethodName;
         internal readonly Stack<IEnumerator> Stack = new();
         internal object Waiting;
         internal int ReadyFrame;
@@ -26,12 +24,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float Seconds;
-        public WaitForSecondsRealtime(float time) { Seconds = time; }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
@@ -41,7 +33,6 @@ namespace UnityEngine
 
         public float progress { get; internal set; }
         public bool isDone { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get => m_AllowActivation; set => m_AllowActivation = value; }
         public event Action<AsyncOperation> completed;
 
@@ -67,7 +58,7 @@ namespace UnityEngine.StandIn
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var coroutine = new Coroutine { Owner = owner, Routine = routine };
+            var coroutine = new Coroutine { Owner = owner };
             coroutine.Stack.Push(routine);
             s_Running.Add(coroutine);
             Step(coroutine);
@@ -77,18 +68,6 @@ namespace UnityEngine.StandIn
         internal static void Stop(MonoBehaviour owner, Coroutine routine)
         {
             if (routine is not null && routine.Owner == owner) End(routine);
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Running.ToArray())
-                if (c.Owner == owner && c.Routine == routine) End(c);
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in s_Running.ToArray())
-                if (c.Owner == owner && c.MethodName == methodName) End(c);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -117,7 +96,6 @@ namespace UnityEngine.StandIn
                 case Coroutine inner: return inner.Done && phase == CoroutinePhase.Update;
                 case AsyncOperation operation: return operation.isDone && phase == CoroutinePhase.Update;
                 case WaitForSeconds: return phase == CoroutinePhase.Update && Time.frameCount >= c.ReadyFrame && Time.time >= c.ReadyTime;
-                case WaitForSecondsRealtime: return phase == CoroutinePhase.Update && Time.frameCount >= c.ReadyFrame && Time.realtimeSinceStartup >= c.ReadyTime;
                 default: return phase == CoroutinePhase.Update && Time.frameCount >= c.ReadyFrame;
             }
         }
@@ -152,7 +130,6 @@ namespace UnityEngine.StandIn
                 c.Waiting = yielded;
                 c.ReadyFrame = Time.frameCount + 1;
                 if (yielded is WaitForSeconds seconds) c.ReadyTime = Time.time + seconds.Seconds;
-                if (yielded is WaitForSecondsRealtime realtime) c.ReadyTime = Time.realtimeSinceStartup + realtime.Seconds;
                 return;
             }
         }

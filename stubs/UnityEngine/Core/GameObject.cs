@@ -14,8 +14,6 @@ namespace UnityEngine
         private bool m_ActiveSelf = true;
         private Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -28,12 +26,10 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.parent is null || m_Transform.parent.gameObject.activeInHierarchy);
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public Scene scene => new(transform.root.gameObject.m_Scene);
 
         public bool CompareTag(string tag) => this.tag == tag;
@@ -122,14 +118,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = transform; t is not null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
-        }
-
         /// <summary>Finds an active object by name, or by a path of names from a root ("Root/Child").</summary>
         public static GameObject Find(string name)
         {
@@ -148,9 +136,5 @@ namespace UnityEngine
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type) => Primitives.Create(type);
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Runtime.LoadedObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.LoadedObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
     }
 }

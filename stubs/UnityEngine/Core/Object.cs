@@ -9,10 +9,10 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -62,15 +62,11 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.MoveToScene(Runtime.DontDestroyScene);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
-        public static Object Instantiate(Object original) => Clone(original, null, null, null);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, position, rotation);
 
         private static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
@@ -104,7 +100,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>() where T : Object => Search<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Search<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => Search<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(findObjectsInactive);
 
         private static IEnumerable<T> Search<T>(bool includeInactive) where T : Object
         {

@@ -51,13 +51,11 @@ namespace UnityEngine
         internal static readonly string[] ResourceExtensions = { ".txt", ".json", ".csv", ".bytes", ".xml" };
         private readonly byte[] m_Bytes;
 
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
         private TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
         internal static TextAsset FromResourceFile(string file) => new(File.ReadAllBytes(file));
 
         public string text => new UTF8Encoding(false).GetString(m_Bytes).TrimStart('\uFEFF');
-        public byte[] bytes => m_Bytes;
         public override string ToString() => text;
     }
 }

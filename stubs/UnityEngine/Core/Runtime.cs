@@ -69,8 +69,8 @@ namespace UnityEngine.StandIn
             s_Scenes.Clear();
             s_PendingScene = null;
             s_InitializersRan = false;
-            ActiveScene = new SceneData("Untitled") { Loaded = true };
-            DontDestroyScene = new SceneData("DontDestroyOnLoad") { Loaded = true };
+            ActiveScene = new SceneData("Untitled");
+            DontDestroyScene = new SceneData("DontDestroyOnLoad");
             AssetScene = new SceneData("Assets");
             s_Operations.Clear();
             QuitRequested = false;
@@ -137,12 +137,10 @@ namespace UnityEngine.StandIn
         {
             if (!s_InitializersRan) RunInitializers();
             foreach (GameObject root in ActiveScene.Roots.ToArray()) DestroyNow(root);
-            ActiveScene.Loaded = false;
             var scene = new SceneData(path) { Loading = true };
             ActiveScene = scene;
             try { s_Scenes[path](); }
             finally { scene.Loading = false; }
-            scene.Loaded = true;
             var components = new List<Component>();
             foreach (GameObject go in s_Objects.Where(o => o.m_Scene == scene && o.activeInHierarchy).ToArray())
                 components.AddRange(go.ComponentList);
@@ -378,13 +376,6 @@ namespace UnityEngine.StandIn
         {
             foreach (Behaviour behaviour in s_Live.ToArray())
                 if (behaviour.m_Live && behaviour.m_Started && Messages.Has(behaviour, message)) Messages.Send(behaviour, message);
-        }
-
-        /// <summary>Sends a message to every live behaviour that has it, as the physics and UI stand-ins do.</summary>
-        internal static void Broadcast(GameObject go, string message, params object[] args)
-        {
-            foreach (Behaviour behaviour in go.ComponentList.OfType<Behaviour>().ToArray())
-                if (behaviour.m_Live) Messages.Send(behaviour, message, args);
         }
     }
 

@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public readonly struct Scene
     {
@@ -14,10 +14,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { m_Data = data; }
 
         public string name => m_Data?.Name;
-        public string path => m_Data?.Path;
-        public bool isLoaded => m_Data is { Loaded: true };
-        public int rootCount => m_Data?.Roots.Count ?? 0;
-        public bool IsValid() => m_Data is not null;
         public GameObject[] GetRootGameObjects() => m_Data?.Roots.ToArray() ?? new GameObject[0];
     }
 
@@ -41,13 +37,12 @@ namespace UnityEngine.StandIn
 {
     internal sealed class SceneData
     {
-        public readonly string Name, Path;
+        public readonly string Name;
         public readonly List<GameObject> Roots = new();
-        public bool Loading, Loaded;
+        public bool Loading;
 
         public SceneData(string path)
         {
-            Path = path;
             Name = System.IO.Path.GetFileNameWithoutExtension(path);
         }
     }

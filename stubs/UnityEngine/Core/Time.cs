@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float time => InFixedStep ? fixedTime : s_Time;
         public static float unscaledDeltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
         public static int frameCount { get; internal set; }

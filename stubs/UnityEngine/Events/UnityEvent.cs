@@ -65,7 +65,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke() => Invoke(Array.Empty<object>(), d => ((UnityAction)d)());
     }
 

@@ -4,8 +4,8 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Rectangle = 3, Disc = 4, Pyramid = 5, Box = 6, Tube = 7 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightShadows { None = 0, Soft = 2 }
 
     public class Light : Behaviour
     {

@@ -10,11 +10,11 @@ using UnityEngine.StandIn;
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
+    public enum ParticleSystemScalingMode { Local = 1, Shape = 2 }
+    public enum ParticleSystemRenderMode { Billboard = 0 }
+    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoConstants = 3 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1 }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component

@@ -6,8 +6,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View = 0, TransformZ = 1 }
-    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3, Static = 4 }
+    public enum LineAlignment { View = 0 }
+    public enum LineTextureMode { Stretch = 0 }
 
     public class Renderer : Component
     {

@@ -10,10 +10,10 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum RenderTextureFormat { ARGB32 = 0 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-    public enum CustomRenderTextureUpdateMode { OnLoad = 0, Realtime = 1, OnDemand = 2 }
+    public enum RenderTextureReadWrite { sRGB = 2 }
+    public enum CustomRenderTextureUpdateMode { OnLoad = 0, Realtime = 1 }
 
     public class Texture : Object
     {

@@ -8,7 +8,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
@@ -26,14 +26,13 @@ namespace UnityEngine.InputSystem
         internal readonly List<Binding> m_Bindings = new();
         private InputActionPhase m_Phase;
         private Vector2 m_Value;
-        private bool m_Vector, m_Held, m_PressedThisFrame, m_ReleasedThisFrame, m_Triggered;
+        private bool m_Vector, m_Held, m_PressedThisFrame, m_ReleasedThisFrame;
 
         internal InputAction(string name, InputActionType type) => (this.name, this.type) = (name, type);
 
         public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
-        public bool triggered => enabled && m_Triggered;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -62,19 +61,17 @@ namespace UnityEngine.InputSystem
             enabled = false;
             m_Phase = InputActionPhase.Disabled;
             m_Value = Vector2.zero;
-            m_Held = m_PressedThisFrame = m_ReleasedThisFrame = m_Triggered = false;
+            m_Held = m_PressedThisFrame = m_ReleasedThisFrame = false;
             InputFeed.Actions.Remove(this);
         }
 
         public TValue ReadValue<TValue>() where TValue : struct => enabled ? Convert<TValue>(m_Value, m_Vector, this) : default;
-        public bool IsPressed() => enabled && m_Held;
         public bool WasPressedThisFrame() => enabled && m_PressedThisFrame;
-        public bool WasReleasedThisFrame() => enabled && m_ReleasedThisFrame;
 
         // Called by InputFeed once a frame, after the host's changes are applied.
         internal void Update()
         {
-            m_PressedThisFrame = m_ReleasedThisFrame = m_Triggered = false;
+            m_PressedThisFrame = m_ReleasedThisFrame = false;
             Vector2 last = m_Value;
             bool wasHeld = m_Held;
             (m_Value, m_Vector) = ReadBindings();
@@ -92,9 +89,6 @@ namespace UnityEngine.InputSystem
                     if (m_Value != Vector2.zero && !inProgress) { Raise(InputActionPhase.Started); Raise(InputActionPhase.Performed); }
                     else if (m_Value != Vector2.zero && m_Value != last) Raise(InputActionPhase.Performed);
                     else if (m_Value == Vector2.zero && inProgress) Raise(InputActionPhase.Canceled);
-                    break;
-                default:
-                    if (m_Value != last) Raise(InputActionPhase.Performed);
                     break;
             }
         }
@@ -126,8 +120,7 @@ namespace UnityEngine.InputSystem
         {
             if (!enabled) return;
             m_Phase = phase;
-            if (phase == InputActionPhase.Performed) m_Triggered = true;
-            var context = new CallbackContext(this, phase, phase == InputActionPhase.Canceled ? Vector2.zero : m_Value, m_Vector);
+            var context = new CallbackContext(this, phase == InputActionPhase.Canceled ? Vector2.zero : m_Value, m_Vector);
             Action<CallbackContext> handlers = phase switch
             {
                 InputActionPhase.Started => started,
@@ -156,14 +149,10 @@ namespace UnityEngine.InputSystem
             private readonly Vector2 m_Value;
             private readonly bool m_Vector;
 
-            internal CallbackContext(InputAction action, InputActionPhase phase, Vector2 value, bool vector) =>
-                (this.action, this.phase, m_Value, m_Vector) = (action, phase, value, vector);
+            internal CallbackContext(InputAction action, Vector2 value, bool vector) =>
+                (this.action, m_Value, m_Vector) = (action, value, vector);
 
             public InputAction action { get; }
-            public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
 
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Vector, action);
         }
@@ -176,7 +165,6 @@ namespace UnityEngine.InputSystem
         internal InputActionMap(string name) => this.name = name;
 
         public string name { get; }
-        public IReadOnlyList<InputAction> actions => m_Actions;
         public bool enabled => m_Actions.Any(a => a.enabled);
 
         public void Enable() { foreach (InputAction action in m_Actions) action.Enable(); }
@@ -185,9 +173,6 @@ namespace UnityEngine.InputSystem
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) =>
             m_Actions.FirstOrDefault(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase))
             ?? (throwIfNotFound ? throw new ArgumentException($"No action '{actionNameOrId}' in map '{name}'", nameof(actionNameOrId)) : null);
-
-        public InputAction this[string actionNameOrId] =>
-            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"Cannot find action '{actionNameOrId}' in map '{name}'");
     }
 
     public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
@@ -252,7 +237,6 @@ namespace UnityEngine.InputSystem
 
         public void Enable() { foreach (InputActionMap map in m_Maps) map.Enable(); }
         public void Disable() { foreach (InputActionMap map in m_Maps) map.Disable(); }
-        public bool Contains(InputAction action) => m_Maps.Any(m => m.m_Actions.Contains(action));
         public IEnumerator<InputAction> GetEnumerator() => m_Maps.SelectMany(m => m.m_Actions).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

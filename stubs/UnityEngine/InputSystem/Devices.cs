@@ -135,7 +135,6 @@ namespace UnityEngine.InputSystem.Controls
 
         internal AxisControl(string name, InputControl parent) : base(name, parent) { }
 
-        public float ReadValue() => m_Value;
         internal override Vector2 Value => new(m_Value, 0f);
     }
 

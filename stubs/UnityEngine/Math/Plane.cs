@@ -8,7 +8,6 @@ namespace UnityEngine
 
         // The normal is normalized; d is used as given.
         public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-        public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
 
         public Vector3 normal => m_Normal;
         public float distance => m_Distance;

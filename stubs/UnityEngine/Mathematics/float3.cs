@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathematics package: float3, with the conversions to and from Vector3.
+// Stand-in for Unity's Mathematics package: float3, with the conversion from Vector3.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -13,7 +13,6 @@ namespace Unity.Mathematics
         public float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
-        public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
 
         public bool Equals(float3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
         public override bool Equals(object other) => other is float3 v && Equals(v);

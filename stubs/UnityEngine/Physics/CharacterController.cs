@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public CharacterController controller { get; }
         public Collider collider { get; }
-        public GameObject gameObject => collider.gameObject;
         public Vector3 point { get; }
         public Vector3 normal { get; }
         public Vector3 moveDirection { get; }

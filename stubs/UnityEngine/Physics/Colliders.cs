@@ -143,7 +143,6 @@ namespace UnityEngine
         private Vector3 m_Center, m_WorldCenter;
         private float m_Radius = 0.5f, m_WorldRadius;
 
-        public Vector3 center { get => m_Center; set { m_Center = value; Changed(); } }
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
 
         internal override void Build(Matrix4x4 matrix)
@@ -169,11 +168,8 @@ namespace UnityEngine
         private float m_Radius = 0.5f, m_Height = 2f, m_WorldRadius;
         private int m_Direction = 1;
 
-        public Vector3 center { get => m_Center; set { m_Center = value; Changed(); } }
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
         public float height { get => m_Height; set { m_Height = value; Changed(); } }
-        /// <summary>The axis of the capsule in local space: 0 X, 1 Y, 2 Z.</summary>
-        public int direction { get => m_Direction; set { m_Direction = value; Changed(); } }
 
         internal override void Build(Matrix4x4 matrix)
         {

@@ -161,7 +161,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new() { m_Mask = intVal };
 
-        public static string LayerToName(int layer) => Layers.NameOf(layer);
         public static int NameToLayer(string layerName) => Layers.Find(layerName);
 
         public static int GetMask(params string[] layerNames)
@@ -196,8 +195,6 @@ namespace UnityEngine.StandIn
             if (layer < 0 || layer > 31) throw new ArgumentOutOfRangeException(nameof(layer), "A layer is 0..31.");
             s_Names[layer] = name;
         }
-
-        internal static string NameOf(int layer) => layer is >= 0 and <= 31 ? s_Names[layer] ?? "" : "";
 
         internal static int Find(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(s_Names, name);
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: 2D physics as far as the scripts use it. Ray casts in the XY plane
-// against box and circle colliders, and forces that move a 2D body (no gravity or contacts).
+// against box colliders, and forces that move a 2D body (no gravity or contacts).
 using System;
 using UnityEngine.StandIn;
 
@@ -42,18 +42,6 @@ namespace UnityEngine
         }
     }
 
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius { get; set; } = 0.5f;
-
-        internal override int Cast(Vector3 origin, Vector3 direction, ref float distance, ref Vector3 normal)
-        {
-            Vector3 s = transform.lossyScale, c = transform.position;
-            float r = radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
-            return Geometry.Sphere(origin, direction, new Vector3(c.x, c.y, 0f), r, ref distance, ref normal);
-        }
-    }
-
     public class Rigidbody2D : Component
     {
         private Vector2 m_Velocity, m_Force;
@@ -85,8 +73,6 @@ namespace UnityEngine
         public float distance { get; internal set; }
         /// <summary>The distance as a fraction of the ray's length.</summary>
         public float fraction { get; internal set; }
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider;
     }
 
     public static class Physics2D

@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public class Rigidbody : Component
     {
@@ -23,7 +23,6 @@ namespace UnityEngine
 
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get => m_Mass; set => m_Mass = Mathf.Max(1e-7f, value); }
         public float linearDamping { get; set; }
         public float angularDamping { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;

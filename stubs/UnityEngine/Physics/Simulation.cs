@@ -12,15 +12,12 @@ namespace UnityEngine
         internal Collision(Collider other, Vector3 relativeVelocity)
         {
             collider = other;
-            rigidbody = other.attachedRigidbody;
             this.relativeVelocity = relativeVelocity;
         }
 
         public Collider collider { get; }
-        public Rigidbody rigidbody { get; }
         public Vector3 relativeVelocity { get; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => rigidbody ? rigidbody.transform : collider.transform;
     }
 }
 

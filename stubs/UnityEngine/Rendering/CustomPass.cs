@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.HighDefinition
 {
-    public enum CustomPassInjectionPoint { BeforeRendering, AfterOpaqueDepthAndNormal, AfterOpaqueColor, BeforePreRefraction, BeforeTransparent, BeforePostProcess, AfterPostProcess }
+    public enum CustomPassInjectionPoint { BeforeTransparent, BeforePostProcess, AfterPostProcess }
 
     public enum FrameSettingsField { FPTLForForwardOpaque }
 
@@ -62,7 +62,7 @@ namespace UnityEngine.Rendering.HighDefinition
     [Serializable]
     public class DrawRenderersCustomPass : CustomPass
     {
-        public enum OverrideMaterialMode { None, Material, Shader }
+        public enum OverrideMaterialMode { None, Material }
         public enum ShaderPass { DepthPrepass, Forward }
 
         public int layerMask = 1;

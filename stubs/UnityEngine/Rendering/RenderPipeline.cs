@@ -5,22 +5,22 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
     public enum IndexFormat { UInt16, UInt32 }
-    public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
+    public enum LightUnit { Lumen, Candela }
+    public enum CompareFunction { Less = 2, Equal = 3, LessEqual = 4 }
 
     [Flags]
-    public enum ClearFlag { None = 0, Color = 1, Depth = 2, Stencil = 4, DepthStencil = Depth | Stencil, ColorStencil = Color | Stencil, All = Color | Depth | Stencil }
+    public enum ClearFlag { Depth = 2 }
 
     [Flags]
-    public enum SortingCriteria { None = 0, SortingLayer = 1, RenderQueue = 2, BackToFront = 4, QuantizedFrontToBack = 8, OptimizeStateChanges = 16, CanvasOrder = 32, RendererPriority = 64, CommonOpaque = 59, CommonTransparent = 23 }
+    public enum SortingCriteria { None = 0, CommonOpaque = 59 }
 
     [Flags]
-    public enum PerObjectData { None = 0, LightProbe = 1, ReflectionProbes = 2, LightProbeProxyVolume = 4, Lightmaps = 8, LightData = 16, MotionVectors = 32, LightIndices = 64, ReflectionProbeData = 128, OcclusionProbe = 256, OcclusionProbeProxyVolume = 512, ShadowMask = 1024 }
+    public enum PerObjectData { None = 0, LightProbe = 1, ReflectionProbes = 2, Lightmaps = 8, LightData = 16, OcclusionProbe = 256 }
 
     [Flags]
-    public enum RenderStateMask { Nothing = 0, Blend = 1, Raster = 2, Depth = 4, Stencil = 8, Everything = 15 }
+    public enum RenderStateMask { Depth = 4 }
 
     public struct ShaderTagId
     {
@@ -61,7 +61,7 @@ namespace UnityEngine.Rendering
         public static void SetKeyword(CommandBuffer cmd, string keyword, bool state) { }
     }
 
-    public enum DynamicResScalePolicyType { ReturnsPercentage, ReturnsMinMaxLerpFactor }
+    public enum DynamicResScalePolicyType { ReturnsMinMaxLerpFactor = 1 }
 
     public delegate float PerformDynamicRes();
 

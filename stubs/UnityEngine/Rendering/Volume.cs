@@ -96,7 +96,6 @@ namespace UnityEngine.Rendering
     {
         protected T m_Value;
 
-        public VolumeParameter() { }
         public VolumeParameter(T value, bool overrideState = false) { m_Value = value; this.overrideState = overrideState; }
 
         public virtual T value { get => m_Value; set => m_Value = value; }
@@ -143,11 +142,5 @@ namespace UnityEngine.Rendering
     public class Vector3Parameter : VolumeParameter<Vector3>
     {
         public Vector3Parameter(Vector3 value, bool overrideState = false) : base(value, overrideState) { }
-    }
-
-    [Serializable]
-    public class BoolParameter : VolumeParameter<bool>
-    {
-        public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { }
     }
 }

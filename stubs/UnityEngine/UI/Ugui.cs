@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: the host's side of uGUI. The player and the tests click, hover and
-// type on UI objects by name, read the texts shown, and wire listeners as a scene file does.
+// Stand-in for the Unity engine: the host's side of uGUI. The player and the tests click (with the
+// pointer's enter and exit) and type on UI objects by name, read the texts shown, and wire listeners
+// as a scene file does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,18 +28,6 @@ namespace UnityEngine.StandIn
             Deliver<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
             Deliver<IPointerClickHandler>(target, h => h.OnPointerClick(data));
             Deliver<IPointerExitHandler>(target, h => h.OnPointerExit(data));
-            return true;
-        }
-
-        public static bool Enter(string objectName) => Hover<IPointerEnterHandler>(objectName, (h, data) => h.OnPointerEnter(data));
-        public static bool Exit(string objectName) => Hover<IPointerExitHandler>(objectName, (h, data) => h.OnPointerExit(data));
-
-        private static bool Hover<T>(string objectName, Action<T, PointerEventData> send)
-        {
-            GameObject target = Find(objectName, go => Handlers<T>(go).Any());
-            if (target is null) return false;
-            var data = new PointerEventData(EventSystem.current);
-            Deliver<T>(target, h => send(h, data));
             return true;
         }
 

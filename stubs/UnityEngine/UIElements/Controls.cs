@@ -10,7 +10,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UIElements
 {
-    public enum SliderDirection { Horizontal, Vertical }
+    public enum SliderDirection { Horizontal }
 
     public class TemplateContainer : VisualElement { }
 

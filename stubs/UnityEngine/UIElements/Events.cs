@@ -4,7 +4,7 @@ namespace UnityEngine
     // Unity's values for the keys that the scripts compare against.
     public enum KeyCode
     {
-        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271,
+        Tab = 9, Return = 13, Escape = 27, Space = 32, KeypadEnter = 271,
         UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
     }
 }
@@ -89,7 +89,7 @@ namespace UnityEngine.UIElements
 
     public class NavigationMoveEvent : EventBase<NavigationMoveEvent>
     {
-        public enum Direction { None, Left, Up, Right, Down, Next, Previous }
+        public enum Direction { Left, Up, Right, Down, Next, Previous }
         public Direction direction { get; internal set; }
     }
 

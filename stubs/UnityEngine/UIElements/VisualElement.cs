@@ -205,7 +205,6 @@ namespace UnityEngine.UIElements
         }
 
         public bool ClassListContains(string cls) => m_Classes.Contains(cls);
-        internal List<string> Classes => m_Classes;
 
         public void SetEnabled(bool value) => m_EnabledSelf = value;
         internal bool EnabledSelf => m_EnabledSelf;

@@ -55,8 +55,6 @@ namespace UnityEngine.Video
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
         public bool isPlaying => s_Playing.Contains(this);
-        public double time => m_Time;
-        public double length => m_Clip ? m_Clip.length : 0;
 
         public void Play()
         {
