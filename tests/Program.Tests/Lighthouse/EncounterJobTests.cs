@@ -10,14 +10,6 @@ namespace Program.Tests.Lighthouse
 {
     public class EncounterJobTests : LighthouseTest
     {
-        /// <summary>Waits with the fuel and the lamp kept up, so a long wait never ends the watch.</summary>
-        private bool Keep(System.Func<bool> condition, float seconds) => WaitUntil(() =>
-        {
-            Session.Fuel = Session.StartFuel;
-            Session.Lamp = Session.LampInterval;
-            return condition();
-        }, seconds);
-
         /// <summary>Sleeps on, looking down at the keeper's feet between nights, until the day brings the event.</summary>
         private void SleepUntil(int firstDay, System.Func<bool> comes)
         {

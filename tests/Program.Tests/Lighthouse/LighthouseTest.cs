@@ -41,6 +41,14 @@ namespace Program.Tests.Lighthouse
             return true;
         }
 
+        /// <summary>Waits with the fuel and the lamp kept up, so a long wait never ends the watch.</summary>
+        protected bool Keep(Func<bool> condition, float seconds) => WaitUntil(() =>
+        {
+            Session.Fuel = Session.StartFuel;
+            Session.Lamp = Session.LampInterval;
+            return condition();
+        }, seconds);
+
         /// <summary>Raises the camera to the eye, aims at the object and takes a photo; returns the notice.</summary>
         protected string Photo(string target)
         {

@@ -11,14 +11,6 @@ namespace Program.Tests.Lighthouse
 {
     public class WorldJobTests : LighthouseTest
     {
-        /// <summary>Waits out a stretch of the watch with the fuel and the lamp kept up.</summary>
-        private bool Keep(System.Func<bool> condition, float seconds) => WaitUntil(() =>
-        {
-            Session.Fuel = Session.StartFuel;
-            Session.Lamp = Session.LampInterval;
-            return condition();
-        }, seconds);
-
         [Fact]
         public void L19_TheFirstDayIsClearAt13AndLaterDaysChangeTheirWeatherAfterAForecast()
         {
@@ -62,11 +54,12 @@ namespace Program.Tests.Lighthouse
             CinematicEnvironment environment = CinematicEnvironment.Active;
             environment.SetWeather(CoastalWeather.Storm, true);
             AudioSource thunder = environment.Ambience.GetComponentsInChildren<AudioSource>().Single(s => s.name == "Distant thunder");
-            // The strikes fall south of the island; the keeper faces them and shoots one in frame.
+            // The strikes fall south of the island; the keeper faces them and shoots one in frame. A
+            // strike flickers, and a shot in a dark gap misses it: then the keeper shoots the next.
             Run("aim Spawn view");
             LightningBolt bolt = environment.Bolt;
             BlockoutShot shot = null;
-            for (int strike = 0; strike < 15 && shot is null; strike++)
+            for (int strike = 0; strike < 15 && Session.Shots.Count < 5 && (shot is null || !shot.Subjects.Any(s => s.Key == "lightning")); strike++)
             {
                 Assert.True(Keep(() => bolt.IsActive, 45));
                 Assert.True(environment.Lightning.intensity > 0);
