@@ -60,14 +60,6 @@ namespace Player.Lighthouse
             return body;
         }
 
-        internal static Light Light(string name, Transform parent, Vector3 position, LightType type, float intensity, Vector3 euler = default)
-        {
-            var light = Node<Light>(name, parent, position, euler);
-            light.type = type;
-            light.intensity = intensity;
-            return light;
-        }
-
         internal static AudioSource Source(string name, Transform parent, Vector3 position, string clip, bool loop = false, bool muffled = false)
         {
             var source = Node<AudioSource>(name, parent, position);

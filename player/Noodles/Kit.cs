@@ -47,14 +47,6 @@ namespace Player.Noodles
             return source;
         }
 
-        internal static Light Light(string name, Transform parent, Vector3 localPosition, LightType type, float intensity, Vector3 localEuler = default)
-        {
-            var light = Node<Light>(name, parent, localPosition, localEuler);
-            light.type = type;
-            light.intensity = intensity;
-            return light;
-        }
-
         internal static Renderer Shape(GameObject go, Material material)
         {
             var renderer = go.AddComponent<MeshRenderer>();
