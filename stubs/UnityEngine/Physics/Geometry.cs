@@ -22,7 +22,8 @@ namespace UnityEngine.StandIn
                 float value = Vector3.Dot(Points[i], direction);
                 if (value > max) { max = value; best = Points[i]; }
             }
-            return Radius > 0f ? best + direction.normalized * Radius : best;
+            // Divided by its own length: normalized would give zero for a very short direction.
+            return Radius > 0f ? best + direction * (Radius / direction.magnitude) : best;
         }
     }
 
@@ -171,6 +172,9 @@ namespace UnityEngine.StandIn
                 normal = side >= 0f ? face : -face;
                 result = Hit;
             }
+            // A sphere resting on the face's plane that does not move into it only grazes the edges,
+            // each shared with a coplanar neighbour or dropping away from the face: it slides over them.
+            if (towards > -1e-6f && Math.Abs(Math.Abs(side) - radius) < 1e-4f) return result;
             void Take(int part)
             {
                 if (part == Inside) inside = true;

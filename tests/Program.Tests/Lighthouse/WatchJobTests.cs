@@ -27,27 +27,29 @@ namespace Program.Tests.Lighthouse
         public void L7_TheKeeperLooksWalksSprintsJumpsAndIsBroughtBackAfterAFall()
         {
             Play();
-            float yaw = Keeper.transform.eulerAngles.y;
-            Run("mouse 200 0");
-            Assert.Equal(yaw + 18f, Keeper.transform.eulerAngles.y, 1);
-            Run("mouse -200 0");
-
-            Vector3 start = Keeper.transform.position;
-            Run("hold w", "wait 1", "release w");
-            float walked = Keeper.transform.position.z - start.z;
-            Run("hold leftShift", "hold w", "wait 1", "release w", "release leftShift");
-            Assert.InRange(walked, 2.4f, 2.8f);
-            Assert.InRange(Keeper.transform.position.z - start.z - walked, 3.7f, 4.2f);
-            Run("key space", "wait 0.15");
-            Assert.True(Keeper.transform.position.y > .3f);
-            Run("wait 1", "hold w", "wait 3", "release w");
-            Assert.True(Keeper.transform.position.z < 15, "the keeper walked off the terrace");
-
+            // From the start over the whole terrace, across the inner edge at x = -9, to the broken corner.
             Run("aim Broken flagstones", "hold w");
             Assert.True(WaitUntil(() => Session.Message == "Вернулись на площадку у входа.", 12));
             Run("release w");
             Assert.Equal(1, Keeper.Respawns);
             Assert.True(Vector3.Distance(new Vector3(5, 0, -6), Keeper.transform.position) < .6f);
+
+            float yaw = Keeper.transform.eulerAngles.y;
+            Run("mouse 200 0");
+            Assert.Equal(yaw + 18f, Keeper.transform.eulerAngles.y, 1);
+            Run("mouse -200 0");
+
+            // Back at the entrance the keeper faces south.
+            Vector3 start = Keeper.transform.position;
+            Run("hold w", "wait 1", "release w");
+            float walked = start.z - Keeper.transform.position.z;
+            Run("hold leftShift", "hold w", "wait 1", "release w", "release leftShift");
+            Assert.InRange(walked, 2.4f, 2.8f);
+            Assert.InRange(start.z - Keeper.transform.position.z - walked, 3.7f, 4.2f);
+            Run("key space", "wait 0.15");
+            Assert.True(Keeper.transform.position.y > .3f);
+            Run("wait 1", "hold w", "wait 3", "release w");
+            Assert.True(Keeper.transform.position.z > -15, "the keeper walked off the terrace");
             AssertNoExceptions();
         }
 

@@ -261,6 +261,7 @@ namespace Program.Tests.Noodles
         public void N14_TheMicrowaveRunsOnlyShutAndBlowsUpWithAMugInside()
         {
             EnterKitchen();
+            var ball = Find<Rigidbody>("Ball");
             var light = Find<Light>("MicrowaveLight");
             var hum = Find<AudioSource>("Microwave");
             Use("MicrowaveDoor");
@@ -281,6 +282,8 @@ namespace Program.Tests.Noodles
             Assert.Null(GameObject.Find("Microwave"));
             Assert.NotNull(GameObject.Find("Nebel"));
             Assert.NotNull(GameObject.Find("Explosion(Clone)"));
+            // The Ball, about 2.5 m away, is within the blast's 3 m.
+            Assert.NotEqual(Vector3.zero, ball.linearVelocity);
             Assert.Contains("text: Guess the microwave", Run("wait 2", "show"));
         }
 
