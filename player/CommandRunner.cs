@@ -80,7 +80,7 @@ namespace Player
                 case "pick": _output.WriteLine(FileDialog.Pick(string.Join(' ', args)) ? $"picked {string.Join(' ', args)}" : "pick: no file dialog is open, or no such file"); Frames(1); break;
                 case "cancel": _output.WriteLine(FileDialog.Cancel() ? "cancelled the file dialog" : "cancel: no file dialog is open"); Frames(1); break;
                 case "show": Show(); break;
-                case "inspect": Inspect(args[0], args.Length > 1 ? args[1] : null); break;
+                case "inspect": Inspect(args); break;
                 case "quit": _quit = true; break;
                 default: _output.WriteLine($"unknown command: {verb}"); break;
             }
@@ -158,9 +158,15 @@ namespace Player
             foreach (string text in Texts.Shown()) _output.WriteLine($"text: {text}");
         }
 
-        private void Inspect(string objectName, string componentName)
+        private void Inspect(string[] words)
         {
-            GameObject target = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include).FirstOrDefault(go => go.name == objectName);
+            // The object's name is the longest leading run of words that names one; the rest names the component.
+            GameObject[] objects = Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include);
+            int count = words.Length;
+            while (count > 1 && !objects.Any(go => go.name == string.Join(' ', words.Take(count)))) count--;
+            string objectName = string.Join(' ', words.Take(count));
+            string componentName = count < words.Length ? string.Join(' ', words.Skip(count)) : null;
+            GameObject target = objects.FirstOrDefault(go => go.name == objectName);
             if (!target)
             {
                 _output.WriteLine($"inspect: no object named '{objectName}'");

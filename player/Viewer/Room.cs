@@ -115,12 +115,20 @@ namespace Player.Viewer
             Material fabric = Material("Tecido Linho", new Color(0.6f, 0.58f, 0.55f));
             slot.furnitureOptions = new[]
             {
-                Box("SofaRetrato", slot.transform, new Vector3(0f, 0.4f, 0f), new Vector3(2f, 0.8f, 0.9f), fabric).gameObject,
-                Box("SofaChaise", slot.transform, new Vector3(0f, 0.4f, 0.2f), new Vector3(2.2f, 0.8f, 1.4f), fabric).gameObject,
+                Option("SofaRetrato", slot.transform, new Vector3(0f, 0.4f, 0f), new Vector3(2f, 0.8f, 0.9f), fabric),
+                Option("SofaChaise", slot.transform, new Vector3(0f, 0.4f, 0.2f), new Vector3(2.2f, 0.8f, 1.4f), fabric),
             };
             slot.furnitureIcons = new[] { Sprite("Icons/sofa-retrato"), Sprite("Icons/sofa-chaise") };
             slot.module = new InteractionModule { tag = "Furniture", displayName = "Sofás", moduleName = "Sofás" };
             return slot;
+        }
+
+        /// <summary>A furniture option as its model is authored: a node at unit scale (the slot scales it), the sized box inside.</summary>
+        private static GameObject Option(string name, Transform slot, Vector3 position, Vector3 size, Material material)
+        {
+            GameObject option = Node(name, slot, position);
+            Box("Modelo", option.transform, Vector3.zero, size, material);
+            return option;
         }
 
         /// <summary>The hinged door (west), the sliding door (south), the light switch and its sconce (east), the pendant lamp and the fireplace.</summary>

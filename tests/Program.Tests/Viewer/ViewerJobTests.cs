@@ -149,6 +149,8 @@ namespace Program.Tests.Viewer
             Run("aim SofaRetrato", "button MaterialButton(Clone)#2", "wait 1");
             Assert.True(Find<Transform>("SofaChaise").gameObject.activeSelf);
             Assert.False(Find<Transform>("SofaRetrato").gameObject.activeSelf);
+            // The swap ends the option at unit scale; the model inside keeps its size.
+            Assert.Equal(new Vector3(2.2f, 0.8f, 1.4f), Find<Transform>("SofaChaise").GetComponentInChildren<Renderer>().bounds.size);
         }
 
         [Fact]
