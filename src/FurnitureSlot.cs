@@ -58,10 +58,12 @@ public class FurnitureSlot : MonoBehaviour
     public void ApplyFurniture(int index)
     {
         // Restore path: no animation, no sound and no save unlock. Out-of-range indices are
-        // ignored.
+        // ignored. A switch still running is stopped, so it cannot bring its piece back afterwards.
         if (index < 0 || index >= furnitureOptions.Length)
             return;
 
+        StopAllCoroutines();
+        isAnimating = false;
         currentIndex = index;
         UpdateFurnitureInstant();
     }

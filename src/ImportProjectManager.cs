@@ -184,15 +184,15 @@ public class ImportProjectManager : MonoBehaviour
 
                 return;
             }
+
+            // Runs before copying, so a package missing projectData.json or scene.bundle throws
+            // before any project folder is made.
+            ValidateProject(extractedRoot);
+
             CopyDirectory(
                 extractedRoot,
                 finalProjectPath
             );
-
-            // Runs after copying, so a package missing projectData.json or scene.bundle throws and
-            // leaves its copied folder in place, which later imports then report as already
-            // imported.
-            ValidateProject(finalProjectPath);
 
             // Remove arquivo temporário
             if (File.Exists(tempZip))

@@ -91,6 +91,15 @@ public class ProjectListManager : MonoBehaviour
             // folderName.
             ProjectData project = JsonUtility.FromJson<ProjectData>(json);
 
+            if (project == null)
+            {
+                Debug.LogWarning(
+                    "projectData.json inválido em: " + folder
+                );
+
+                continue;
+            }
+
             // Guarda o nome real da pasta
             DirectoryInfo dirInfo = new DirectoryInfo(folder);
 

@@ -96,13 +96,13 @@ public class UIPanelManager : MonoBehaviour
 
     /// <summary>
     /// Waits a frame, then turns the text off and on across another frame to force a TMP redraw.
-    /// isEditing is rechecked after the waits because it may have changed.
+    /// isEditing and blockHintText are checked after the wait because they may have changed.
     /// </summary>
     IEnumerator ShowHintNextFrame()
     {
         yield return null; // espera 1 frame
 
-        if (hintText != null && !isEditing)
+        if (hintText != null && !isEditing && !blockHintText)
         {
             // força refresh do TMP
             hintText.gameObject.SetActive(false);

@@ -265,6 +265,7 @@ namespace Program.Tests.Viewer
             Project(Folder, "Sala de Estar");
             Assert.Contains("text: Cliente: Cliente Geral\n", Boot() + Run("show"));
             Assert.True(File.Exists(Path.Combine(Assets, "StreamingAssets/projects.json")));
+            Assert.Empty(ProjectDatabaseManager.database.projects);
             Run("button MenuButton", "wait 1", "button ClearProjects");
             Assert.Empty(Directory.GetDirectories(Persistent("Projects")));
             Assert.Empty(Object.FindObjectsByType<ProjectCardUI>());

@@ -57,6 +57,7 @@ namespace Program.Tests.Viewer
             Import(package);
             Assert.Contains("Projeto já importado: " + Folder, Import(package));
             Assert.Contains("scene.bundle não encontrado.", Import(Pack(dir => { Edit(dir, "a1b2c3d4", "semcena"); File.Delete(Path.Combine(dir, "scene.bundle")); })));
+            Assert.Contains("Projeto importado com sucesso!", Import(Pack(dir => Edit(dir, "a1b2c3d4", "semcena"))));
             Assert.Contains("Nome de projeto inválido: ../../fora_a1b2c3d4", Import(Pack(dir => Edit(dir, "Sala de Estar", "../../fora"))));
             Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "..", "fora_a1b2c3d4")));
             Import(Pack(dir => Edit(dir, "a1b2c3d4", "")));
