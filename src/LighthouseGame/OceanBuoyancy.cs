@@ -23,8 +23,8 @@ namespace LighthouseGame
         WaterSearchParameters parameters;
         float smoothedHeight;
         Vector3 lastOutputPosition;
-        // If nothing moved the transform since the last output, the previous
-        // base pose is reused so the tilt does not accumulate frame by frame.
+        // If nothing moved the transform since the last output, the previous base pose is
+        // reused so the tilt does not accumulate frame by frame, nor over a disable/enable.
         Vector3 basePosition;
         Quaternion lastOutputRotation;
         Quaternion baseRotation;
@@ -33,13 +33,6 @@ namespace LighthouseGame
         public float LastWaterHeight;
         public float SampledPitch;
         public float SampledRoll;
-
-        void OnEnable()
-        {
-            // A disable/enable should be independent of old deformation rather than
-            // accumulating a second tilt on top of its first result.
-            applied = false;
-        }
 
         void LateUpdate()
         {

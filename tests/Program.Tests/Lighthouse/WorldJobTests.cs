@@ -144,6 +144,17 @@ namespace Program.Tests.Lighthouse
             Assert.All(traffic.Ships, ship => Assert.True(ship.GetComponent<OceanBuoyancy>().LastQuerySucceeded));
             Assert.All(traffic.Ships.Zip(sailing), pair => Assert.NotEqual(pair.Second, pair.First.transform.position));
 
+            // A ship at rest on a sea 1 m up floats 1 m up, and stays there when its buoyancy is switched off and on.
+            traffic.Frozen = true;
+            Find<WaterSurface>().transform.position = Vector3.up;
+            Transform ship = traffic.Ships[0].transform;
+            Run("wait 5");
+            float floated = ship.position.y;
+            ship.GetComponent<OceanBuoyancy>().enabled = false;
+            ship.GetComponent<OceanBuoyancy>().enabled = true;
+            Run("wait 5");
+            Assert.Equal(floated, ship.position.y, 2);
+
             Run("hold w");
             Assert.True(WaitUntil(() => gull.CurrentActivity == CoastalGull.Activity.TakingOff, 5));
             Run("release w");
