@@ -588,6 +588,8 @@ namespace LighthouseGame
             // overwritten by the repair pose.
             if (_repairViewActive) return;
             CloseInspection();
+            // The shake applied this frame is taken off first, so it is not saved into the view.
+            RemoveLeviathanShake();
             _repairViewActive = true;
             _uiBeforeRepair = UIHidden;
             _viewBeforeRepair = View.transform.localPosition;

@@ -60,7 +60,7 @@ namespace LighthouseGame
         public float ResultOpacity { get { return ResultReady ? Mathf.SmoothStep(0f,1f,(EndingElapsed-LastBeamSeconds-DarkPauseSeconds)/ResultFadeSeconds) : 0f; } }
         public string Message = "Свободный осмотр. F2 — погода, F3 — время суток.";
         public string EndReason { get; private set; } = "";
-        float _endingStarted; bool _resultWasReady;
+        float _endingStarted; bool _resultWasReady; Coroutine _work;
         readonly Dictionary<string,int> repeats = new Dictionary<string,int>(); System.Random random;
         CoastalGull[] _gulls;
         WeepingGirlEncounter _weepingGirl;
@@ -177,7 +177,7 @@ namespace LighthouseGame
             if(!Running||GameOver)return;
             // GameOver is set before the cleanup below. The guard above then makes repeated EndRun
             // calls do nothing.
-            EndReason=reason; _endingStarted = Time.unscaledTime; _resultWasReady = false; GameOver=true;StopAllCoroutines();
+            EndReason=reason; _endingStarted = Time.unscaledTime; _resultWasReady = false; GameOver=true;if(_work!=null)StopCoroutine(_work);
             Sleeping=false; Fade=0; BusyUntil=0;ClearLampRepair(false);Best=Mathf.Max(Best,Score);UnityEngine.PlayerPrefs.SetInt("Lighthouse.Blockout.Best",Best);UnityEngine.PlayerPrefs.Save();Player.CloseInspection();Radio?.CloseControls();Player.LockCursor(false);Notify(reason);
         }
         /// <summary>
@@ -282,8 +282,8 @@ namespace LighthouseGame
         IEnumerator TakeImage(BlockoutShot shot)
         {
             bool captured=false;
-            // This is sampled before the first yield. A photo whose run ends while the frame is
-            // still being read is then neither ranked among the best shots nor reported as saved.
+            // This is sampled before the first yield. A photo taken in the run is then ranked and
+            // reported as saved even when the run ends while the frame is still being read.
             bool savedOnReport=Running&&!GameOver;
             pendingPhotos++;Player.RefreshCameraModel();PhotoVisibilityChanged?.Invoke();
             RenderTexture source=null,present=null,previous=null;
@@ -354,7 +354,7 @@ namespace LighthouseGame
                 return;
             }
             if(station.Kind==BlockoutInteractable.Station.Bed && !Running) return;
-            StartCoroutine(DoWork(station));
+            _work=StartCoroutine(DoWork(station));
         }
 
         bool AdvanceLampRepair()

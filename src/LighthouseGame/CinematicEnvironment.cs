@@ -85,6 +85,8 @@ namespace LighthouseGame
             hud = FindAnyObjectByType<BlockoutHUD>();
             labels = FindObjectsByType<BlockoutLabel>();
             ApplyInstant();
+            // The first change has its target picked now; a session's BeginDay schedules its own.
+            if (Presets != null) ScheduleWeather();
             nextWeather = Time.time + 150f;
             nextLightning = Time.time + 20f;
         }

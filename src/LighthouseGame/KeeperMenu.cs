@@ -578,6 +578,8 @@ namespace LighthouseGame
             _openChoice = null;
         }
 
+        void CloseChoice(WheelEvent evt) => CloseChoice();
+
         public void SelectTab(string section)
         {
             CloseChoice();
@@ -839,7 +841,7 @@ namespace LighthouseGame
             _root.RegisterCallback<KeyDownEvent>(KeyDown);
             _root.RegisterCallback<PointerDownEvent>(PointerDown, TrickleDown.TrickleDown);
             // The wheel scrolls content under a fixed-position popup, so it closes the popup.
-            _root.RegisterCallback<WheelEvent>(_ => CloseChoice());
+            _root.RegisterCallback<WheelEvent>(CloseChoice);
 
             // A pause menu reuses the level's backdrop passed to InitializePause. Only the main
             // menu creates its own.
@@ -1126,6 +1128,7 @@ namespace LighthouseGame
             _root.UnregisterCallback<GeometryChangedEvent>(Resize);
             _root.UnregisterCallback<KeyDownEvent>(KeyDown);
             _root.UnregisterCallback<PointerDownEvent>(PointerDown, TrickleDown.TrickleDown);
+            _root.UnregisterCallback<WheelEvent>(CloseChoice);
             ClearGallery();
             // The visual tree and control dictionaries are emptied so the next OnEnable can
             // rebuild them without duplicate keys.

@@ -23,12 +23,14 @@ namespace LighthouseGame
         private AudioLowPassFilter _creakFilter;
         private float _nextCreak;
         private bool _doorWasOpen;
+        private bool _started;
 
         public int ShutterCount { get; private set; }
         public int RadioTransmissionCount { get; private set; }
 
         private void Start()
         {
+            _started = true;
             _doorWasOpen = _doorStation && _doorStation.Open;
             _nextCreak = Time.time + Random.Range(8f, 18f);
             _flagFilter = _flag ? _flag.GetComponent<AudioLowPassFilter>() : null;
@@ -48,6 +50,12 @@ namespace LighthouseGame
                 }
             }
             StartLoop(_flag);
+        }
+
+        private void OnEnable()
+        {
+            // Start begins the loops on the first enable; a later one restarts what OnDisable stopped.
+            if (_started) { StartLoop(_burner); StartLoop(_flag); }
         }
 
         private static void StartLoop(AudioSource source)
