@@ -24,6 +24,11 @@ public class Antenne : MonoBehaviour
         inputs.Enable();
     }
 
+    void OnDestroy()
+    {
+        inputs.Disable();
+    }
+
     void Start()
     {
     }
@@ -36,7 +41,7 @@ public class Antenne : MonoBehaviour
         // blocks the line of sight.
         if (Physics.Raycast(ray, out RaycastHit hit))
         {
-            if (hit.transform == antenna)
+            if (hit.transform == antenna && !isAnimating)
             {
                 StartCoroutine(ToggleAntenna());
             }

@@ -52,7 +52,7 @@ public class Exploder2D : Exploder {
                 // An int range 0..19 passes in 18 of 20 cases, so each bounce also has a 10%
                 // chance of ending the chain.
                 if (Random.Range (0, 20)>1)
-                    shootRay (newRay, estimatedRadius - hit.fraction);
+                    shootRay (newRay, estimatedRadius - hit.distance);
             }
         }
     }

@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Plays the AudioSource once each time the pointer ray starts hitting this object.
+/// Plays the AudioSource once each time the pointer ray starts hitting this object, or, with
+/// playOnlyOncePerHover off, whenever it has stopped while the ray still hits it.
 /// </summary>
 [RequireComponent(typeof(Collider))]
 public class HoverSound : MonoBehaviour
@@ -52,9 +53,9 @@ public class HoverSound : MonoBehaviour
         // Raycast
         if (Physics.Raycast(ray, out RaycastHit hit) && hit.collider.gameObject == gameObject)
         {
-            // The sound only plays on the frame the hover starts. The flag resets only when the
-            // ray stops hitting this object.
-            if (!isHovering)
+            // With playOnlyOncePerHover the sound only plays on the frame the hover starts. The flag
+            // resets only when the ray stops hitting this object.
+            if (!isHovering || !playOnlyOncePerHover)
             {
                 PlayHoverSound();
                 isHovering = true;

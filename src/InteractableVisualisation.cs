@@ -9,12 +9,16 @@ public class InteractableVisualisation : MonoBehaviour
     public Texture2D defaultCrosshair;
     public Texture2D interactCrosshair;
 
+    private Sprite interactSprite;
+    private Sprite defaultSprite;
+
     private void Update()
     {
-        // Rebuilds a sprite from the texture every frame, so changing the textures or the flag
-        // takes effect on the next frame.
-        if (currentlyInteracting) Crosshair.sprite = Sprite.Create(interactCrosshair,new Rect(0,0,interactCrosshair.width,interactCrosshair.height),new Vector2(0.5f,0.5f));
-        else Crosshair.sprite = Sprite.Create(defaultCrosshair,new Rect(0, 0, defaultCrosshair.width, defaultCrosshair.height),new Vector2(0.5f, 0.5f));
+        // Builds a sprite once for each texture, and again only when that texture is changed, so
+        // changing the textures or the flag takes effect on the next frame.
+        if (interactSprite == null || interactSprite.texture != interactCrosshair) interactSprite = Sprite.Create(interactCrosshair,new Rect(0,0,interactCrosshair.width,interactCrosshair.height),new Vector2(0.5f,0.5f));
+        if (defaultSprite == null || defaultSprite.texture != defaultCrosshair) defaultSprite = Sprite.Create(defaultCrosshair,new Rect(0, 0, defaultCrosshair.width, defaultCrosshair.height),new Vector2(0.5f, 0.5f));
+        Crosshair.sprite = currentlyInteracting ? interactSprite : defaultSprite;
     }
 
 

@@ -23,7 +23,7 @@ public class LightComponent : ExploderComponent {
 			yield return new WaitForEndOfFrame();
 		}
 		
-		Destroy(light);
+		Destroy(light.gameObject);
 		yield return null;
 	}
 	

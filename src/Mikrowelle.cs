@@ -97,16 +97,18 @@ public class Mikrowelle : MonoBehaviour
 
     private void checkObject()
     {
+        // Every foreign object is destroyed, then explode runs once and removes the microwave itself.
+        bool foreign = false;
         foreach (var obj in plateScript.collidingObjects)
         {
             Noodles noodles = obj.GetComponent<Noodles>();
             if (noodles == null)
             {
-                // The foreign object is destroyed before explode removes the microwave itself.
                 Destroy(obj);
-                explode();
+                foreign = true;
             }
         }
+        if (foreign) explode();
     }
 
     private void finishRunning()

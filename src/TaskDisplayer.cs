@@ -54,10 +54,16 @@ public class TaskDisplayer : MonoBehaviour
         }
 
         // Unimportant monologues close themselves once duration seconds pass after the last typed
-        // letter.
+        // letter; parts still waiting for Interact end with the box, and the callback runs.
         if (isUnimportant && Time.time - lastDisplayTime > displayDuration)
         {
             taskObject.SetActive(false);
+            if (currentTaskCoroutine != null)
+            {
+                StopCoroutine(currentTaskCoroutine);
+                currentTaskCoroutine = null;
+                callback?.Invoke();
+            }
         }
     }
 

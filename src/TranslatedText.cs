@@ -41,8 +41,13 @@ public class TranslatedText : MonoBehaviour
     {
         if (!isInitialized) init();
         
-        setText();
+        // A label enabled before the translation table has loaded gets its text from the refresh
+        // that follows the loading.
+        if (TranslationHelper.Instance != null) setText();
     }
+
+    // A destroyed label, for example with its scene, leaves the registry.
+    private void OnDestroy() => instances?.Remove(this);
 
     public static void RefreshAll()
     {

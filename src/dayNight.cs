@@ -29,9 +29,14 @@ public class dayNight : MonoBehaviour
     {
         inputs = new InputSystem_Actions();
 
-        // The action map is never disabled here, so the toggle keeps listening while the object is
-        // inactive.
+        // The action map is disabled only when the object is destroyed, so the toggle keeps listening
+        // while the object is inactive.
         inputs.Player.Time.performed += ctx => toggleDayNight();
+    }
+
+    private void OnDestroy()
+    {
+        inputs.Player.Disable();
     }
 
     void Start()

@@ -258,6 +258,8 @@ public class playerMovement : MonoBehaviour
         go.transform.parent = null;
 
         go.tag = "Grabbed";
+        // The anchor starts at the stored distance, which a drop has put back to 1.
+        grabAnchor.gameObject.transform.localPosition = Vector3.forward * grabDist;
         SpringJoint springJoint = go.AddComponent<SpringJoint>();
 
         springJoint.autoConfigureConnectedAnchor = true;
@@ -395,8 +397,9 @@ public class playerMovement : MonoBehaviour
         if (currentAnimation != null)
             StopCoroutine(currentAnimation);
 
-        // Lowers position by the scale reduction; with scale 1 and multiplier 0.5 it drops by 0.5.
-        float sizeDiff = transform.localScale.y * (1 - crouchSizeMultiplier);
+        // Lowers position by the scale still to lose, also from a rise cut short; from scale 1 with
+        // multiplier 0.5 it drops by 0.5.
+        float sizeDiff = transform.localScale.y - yScale * crouchSizeMultiplier;
 
         currentAnimation = StartCoroutine(AnimateCrouch(yScale * crouchSizeMultiplier, transform.localPosition.y - sizeDiff));
     }
@@ -433,9 +436,9 @@ public class playerMovement : MonoBehaviour
         if (currentAnimation != null)
             StopCoroutine(currentAnimation);
 
-        // Rising uses twice the difference of the current crouched scale; 0.5 × 0.5 × 2 = 0.5,
-        // matching the crouch drop.
-        float sizeDiff = transform.localScale.y * (1 - crouchSizeMultiplier) * 2f;
+        // Rises by the scale still to gain, matching the drop so far, also from a crouch cut short;
+        // from 0.5 back to 1 it rises by 0.5.
+        float sizeDiff = yScale - transform.localScale.y;
 
         currentAnimation = StartCoroutine(AnimateCrouch(yScale, transform.localPosition.y + sizeDiff));
     }

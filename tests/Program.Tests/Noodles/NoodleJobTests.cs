@@ -134,6 +134,17 @@ namespace Program.Tests.Noodles
             Assert.Equal(0.5f, player.localScale.y, 3);
             Run("release c", "wait 0.3");
             Assert.Equal(1f, player.localScale.y, 3);
+
+            // C let go before the crouch ends, then pressed again before the rise ends: the feet
+            // stay on the floor.
+            Run("wait 1");
+            float standing = player.position.y;
+            Run("hold c", "wait 0.1", "release c", "wait 0.25");
+            Assert.Equal(standing, player.position.y, 2);
+            Run("hold c", "wait 0.3", "release c", "wait 0.1", "hold c", "wait 0.3");
+            Assert.Equal(standing - 0.5f, player.position.y, 2);
+            Run("release c", "wait 0.3");
+            Assert.Equal(standing, player.position.y, 2);
         }
 
         [Fact]
@@ -156,6 +167,9 @@ namespace Program.Tests.Noodles
             Assert.Equal("crosshair", crosshair.sprite.texture.name);
             Run("aim Mug");
             Assert.Equal("crosshair-interact", crosshair.sprite.texture.name);
+            Sprite shown = crosshair.sprite;
+            Run("wait 0.1");
+            Assert.Same(shown, crosshair.sprite);
             Run("click right");
             GameObject mug = GameObject.Find("Mug");
             Assert.Equal("Grabbed", mug.tag);
@@ -357,6 +371,9 @@ namespace Program.Tests.Noodles
             Assert.Equal("Sky night", sky.GetComponent<Renderer>().sharedMaterial.name);
             Run("key t");
             Assert.True(sky.isDay);
+            // Gone with its scene, the window no longer answers T.
+            Run("key escape", "button Quit", "key t");
+            Assert.True(sky.isDay);
         }
 
         [Fact]
@@ -393,7 +410,7 @@ namespace Program.Tests.Noodles
             Assert.Equal(3f, flash.range);
             Assert.Equal(0.5f, GameObject.Find("Fire").GetComponent<ParticleSystem>().startSize);
             Run("wait 0.5");
-            Assert.Null(GameObject.Find("Explosion flash(Clone)").GetComponent<Light>());
+            Assert.Null(GameObject.Find("Explosion flash(Clone)"));
         }
     }
 }

@@ -61,6 +61,17 @@ namespace Program.Tests.Noodles
         }
 
         [Fact]
+        public void ALabelEnabledBeforeTheTranslationsLoadGetsItsTextWithThem()
+        {
+            Start("noodles");
+            var label = new GameObject("Early label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            label.gameObject.AddComponent<TranslatedText>().key = "menuPlay";
+            new GameObject("TranslationHelper").AddComponent<TranslationHelper>();
+            Assert.Equal("Play", label.text);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void TasksOnlyGoForward()
         {
             BeginTasks();
@@ -93,6 +104,17 @@ namespace Program.Tests.Noodles
             display.DisplayMonologue("First words that will not be finished.", 8, () => replaced = true);
             display.DisplayMonologue("Second words.");
             Assert.True(replaced);
+
+            // A long side remark closes after its time, waiting part and all: its callback runs and
+            // the next side remark shows (all before the opening monologue, 4 s in).
+            bool closed = false;
+            Run("wait 1");
+            display.DisplayMonologue("Side. " + new string('d', 150), 1, () => closed = true, true);
+            Run("wait 1.5");
+            Assert.False(display.taskObject.activeSelf);
+            Assert.True(closed);
+            display.DisplayMonologue("Another remark.", 1, null, true);
+            Assert.True(display.taskObject.activeSelf);
         }
 
         [Fact]
@@ -132,8 +154,13 @@ namespace Program.Tests.Noodles
             var cup = Find<global::Noodles>("Noodles");
             cup.isOpen = cup.isWater = true;
             cup.transform.position = GameObject.Find("MicrowavePlate").transform.position + Vector3.up * 0.06f;
+            // The plate turned the other way round takes the cup along its way.
+            Transform plate = GameObject.Find("MicrowavePlate").transform;
+            Find<Mikrowelle>("Microwave").plateRotationSpeed = -50;
+            Quaternion plateStart = plate.rotation, cupStart = cup.transform.rotation;
             Use("MicrowaveButton");
             Run("wait 1");
+            Assert.True(Quaternion.Angle(plate.rotation * Quaternion.Inverse(plateStart) * cupStart, cup.transform.rotation) < 1f);
             Assert.True(Find<Light>("MicrowaveLight").enabled);
             Use("MicrowaveDoor");
             Run("wait 0.1");
@@ -141,6 +168,15 @@ namespace Program.Tests.Noodles
             Assert.False(Find<Light>("MicrowaveLight").enabled);
             Run("wait 9");
             Assert.False(cup.isCooked);
+
+            // What is destroyed while it rests on the plate leaves the plate's set.
+            GameObject mug = GameObject.Find("Mug");
+            mug.transform.position = plate.position + new Vector3(0.11f, 0.06f, 0);
+            Run("wait 0.2");
+            Assert.Contains(mug, plate.GetComponent<Plate>().collidingObjects);
+            UnityEngine.Object.Destroy(mug);
+            Run("wait 0.1");
+            Assert.DoesNotContain(plate.GetComponent<Plate>().collidingObjects, o => o == null);
         }
 
         [Fact]
@@ -158,6 +194,15 @@ namespace Program.Tests.Noodles
             exploder.radius = 5;
             exploder.power = 50;
             exploder.explodeDuration = 0.2f;
+            // A wall without a body to the left, and a crate beyond the blast's 5 m that only a probe
+            // bouncing off the wall could reach if the bounce forgot the way already travelled.
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(-4, 0.5f, 0);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 5);
+            var far = new GameObject("Far crate");
+            far.transform.position = new Vector3(-3, 5.2f, 0);
+            far.AddComponent<BoxCollider2D>().size = new Vector2(1.6f, 1);
+            far.AddComponent<Rigidbody2D>();
             var particles = bomb.AddComponent<ParticleComponent>();
             particles.explosionEffectsContainer = new GameObject("Sparks");
             var light = bomb.AddComponent<LightComponent>();
@@ -170,6 +215,7 @@ namespace Program.Tests.Noodles
             Assert.NotNull(GameObject.Find("Sparks(Clone)"));
             Assert.Null(GameObject.Find("Flash(Clone)"));
             Assert.True(target.transform.position.x > 2.01f);
+            Assert.Equal(new Vector3(-3, 5.2f, 0), far.transform.position);
         }
     }
 }
