@@ -392,7 +392,7 @@ namespace Program.Tests.Noodles
             Assert.True(wind.directionZ.constant < 0.1f);
 
             Carry("Ball");
-            Run("aim CabinetMiddleDoor", "wait 0.5", "click right", "wait 1");
+            Run("wait 0.5", "aim CabinetMiddleDoor", "wait 0.5", "click right", "wait 1");
             Assert.True(AudioLog.OneShots(Find<AudioSource>("Ball")) > 0);
         }
 

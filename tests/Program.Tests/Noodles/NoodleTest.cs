@@ -55,9 +55,6 @@ namespace Program.Tests.Noodles
         /// <summary>Grabs the object and pulls it in close, so that it can be carried around.</summary>
         protected void Carry(string objectName)
         {
-            // A notch out and in puts the grab point back at its metre, where a drop leaves it elsewhere.
-            Scroll(1);
-            Scroll(-1);
             Use(objectName, "right");
             Scroll(-10);
         }
