@@ -7,5 +7,5 @@ using System.Collections.Generic;
 [Serializable]
 public class ProjectDatabase
 {
-    public List<ProjectData> projects;
+    public List<ProjectData> projects = new List<ProjectData>();
 }

@@ -27,7 +27,6 @@ public class ProjectDatabaseManager : MonoBehaviour
             Debug.LogWarning("projects.json não encontrado. Criando banco vazio.");
 
             database = new ProjectDatabase();
-            database.projects = new System.Collections.Generic.List<ProjectData>();
             // Writes an empty file immediately, so the file exists on the next start.
             SaveDatabase();
             return;
