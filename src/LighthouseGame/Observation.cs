@@ -32,7 +32,7 @@ public static class ObservationKernels
     /// Kind ids of the phenomena that ObservationVfx treats specially, each the index of its entry
     /// in Catalog: aurora, meteors, waterspout, whirlpool, convoy lanterns and glowing tide.
     /// </summary>
-    public const int TropicalCyclone=0,NonLinearWaves=1,VolatileSupercell=2,TurbulentStorm=3,CurrentsRiptide=5,WhiteSquall=7;
+    public const int Aurora=0,Meteors=1,Waterspout=2,Whirlpool=3,ConvoyLanterns=5,GlowingTide=7;
     /// <summary>
     /// Order matters: the array index is the kind, so inserting or reordering entries changes which
     /// Evaluate case and which placement distances each phenomenon gets.

@@ -85,7 +85,7 @@ namespace LighthouseGame
             view.enabled = false;
             // The ocean decal is made only for these three kinds, so waterLayer stays null for
             // every other kind and each water step tests for it.
-            if (waterTemplate != null && (kind == ObservationKernels.VolatileSupercell || kind == ObservationKernels.TurbulentStorm || kind == ObservationKernels.WhiteSquall))
+            if (waterTemplate != null && (kind == ObservationKernels.Waterspout || kind == ObservationKernels.Whirlpool || kind == ObservationKernels.GlowingTide))
             {
                 waterMaterial = new Material(waterTemplate);
                 waterMaterial.SetFloat("_Kind", kind);
@@ -93,7 +93,7 @@ namespace LighthouseGame
                 layerObject.transform.SetParent(transform, false);
                 waterLayer = layerObject.AddComponent<WaterDecal>();
                 waterLayer.material = waterMaterial;
-                waterLayer.regionSize = Vector2.one * (kind == ObservationKernels.WhiteSquall ? 120f : 90f);
+                waterLayer.regionSize = Vector2.one * (kind == ObservationKernels.GlowingTide ? 120f : 90f);
                 waterLayer.resolution = new Vector2Int(256, 256);
                 waterLayer.updateMode = CustomRenderTextureUpdateMode.Realtime;
                 layerObject.SetActive(false);
@@ -107,7 +107,7 @@ namespace LighthouseGame
             transform.localScale = Vector3.one;
             // Scaling the evaluated layer onto the renderer's volumetric cloud base keeps the cloud kernel
             // and the rendered clouds in one space.
-            if (Kind == ObservationKernels.VolatileSupercell && CinematicEnvironment.Active.Atmosphere.profile.TryGet(out VolumetricClouds clouds))
+            if (Kind == ObservationKernels.Waterspout && CinematicEnvironment.Active.Atmosphere.profile.TryGet(out VolumetricClouds clouds))
                 transform.localScale = new Vector3(1f, clouds.bottomAltitude.value / 545f, 1f);
             started = Time.time; Age = 0f; Frozen = false; Showing = true;
             view.enabled = true;
@@ -152,9 +152,9 @@ namespace LighthouseGame
             float fade = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(age / 1.5f)) * Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((Lifetime - age) / 2f));
             Opacity = fade;
             // The set of kinds that follow the sea surface here is not the same as the set that
-            // get a decal: the supercell has a decal but no surface following, and the riptide
-            // follows the surface with no decal.
-            bool onWater = Kind == ObservationKernels.TurbulentStorm || Kind == ObservationKernels.WhiteSquall || Kind == ObservationKernels.CurrentsRiptide;
+            // get a decal: the waterspout has a decal but no surface following, and the convoy
+            // lanterns follow the surface with no decal.
+            bool onWater = Kind == ObservationKernels.Whirlpool || Kind == ObservationKernels.GlowingTide || Kind == ObservationKernels.ConvoyLanterns;
             if (onWater && Time.time >= nextWater)
             {
                 for (int row = 0; row <= 20; row++)
@@ -198,16 +198,16 @@ namespace LighthouseGame
             {
                 waterMaterial.SetFloat("_Phase", age);
                 waterMaterial.SetFloat("_Opacity", fade);
-                waterLayer.surfaceFoamDimmer = fade * (Kind == ObservationKernels.WhiteSquall ? 0.18f : 0.75f);
+                waterLayer.surfaceFoamDimmer = fade * (Kind == ObservationKernels.GlowingTide ? 0.18f : 0.75f);
                 waterLayer.deepFoamDimmer = fade * 0.25f;
-                waterLayer.amplitude = Kind == ObservationKernels.TurbulentStorm ? 1f : 0f;
+                waterLayer.amplitude = Kind == ObservationKernels.Whirlpool ? 1f : 0f;
             }
         }
 
-        public Vector3 Focus => transform.TransformPoint(Kind == ObservationKernels.TropicalCyclone
-            ? new Vector3(0, 110, 0) : Kind == ObservationKernels.NonLinearWaves ? new Vector3(0, 85, 0)
-            : Kind == ObservationKernels.VolatileSupercell ? new Vector3(0, 235, 0)
-            : Kind == ObservationKernels.TurbulentStorm || Kind == ObservationKernels.CurrentsRiptide || Kind == ObservationKernels.WhiteSquall ? Vector3.zero : new Vector3(0, 8, 0));
+        public Vector3 Focus => transform.TransformPoint(Kind == ObservationKernels.Aurora
+            ? new Vector3(0, 110, 0) : Kind == ObservationKernels.Meteors ? new Vector3(0, 85, 0)
+            : Kind == ObservationKernels.Waterspout ? new Vector3(0, 235, 0)
+            : Kind == ObservationKernels.Whirlpool || Kind == ObservationKernels.ConvoyLanterns || Kind == ObservationKernels.GlowingTide ? Vector3.zero : new Vector3(0, 8, 0));
 
         /// <summary>Conservative sampled test at the actual mesh level: enough unoccluded mesh samples spread
         /// over the frame, rather than merely its anchor being on screen.</summary>
@@ -222,14 +222,14 @@ namespace LighthouseGame
                 // across all parts instead of the first rows; when the count is a multiple of 7919
                 // every sample lands on vertex 0.
                 int i = sample * 7919 % positions.Length;
-                // Skips wave samples outside the 2.8 s window of each part's 22 s cycle, which is
-                // offset by 6.7 s per part, and the upper 28% of u, so hidden parts of a wave do
+                // Skips meteor samples outside the 2.8 s window of each part's 22 s cycle, which is
+                // offset by 6.7 s per part, and the upper 28% of u, so hidden parts of a meteor do
                 // not count as evidence.
-                if (Kind == ObservationKernels.NonLinearWaves && Mathf.Repeat(Age - parameters[i].z * 6.7f, 22f) > 2.8f) continue;
-                if (Kind == ObservationKernels.NonLinearWaves && parameters[i].x > .72f) continue;
-                if (Kind == ObservationKernels.TropicalCyclone && (parameters[i].y < .08f || parameters[i].y > .85f)) continue;
-                if ((Kind == ObservationKernels.TurbulentStorm || Kind == ObservationKernels.WhiteSquall) && (parameters[i].y < .08f || parameters[i].y > .92f)) continue;
-                if (Kind == ObservationKernels.VolatileSupercell && parameters[i].y > .85f) continue;
+                if (Kind == ObservationKernels.Meteors && Mathf.Repeat(Age - parameters[i].z * 6.7f, 22f) > 2.8f) continue;
+                if (Kind == ObservationKernels.Meteors && parameters[i].x > .72f) continue;
+                if (Kind == ObservationKernels.Aurora && (parameters[i].y < .08f || parameters[i].y > .85f)) continue;
+                if ((Kind == ObservationKernels.Whirlpool || Kind == ObservationKernels.GlowingTide) && (parameters[i].y < .08f || parameters[i].y > .92f)) continue;
+                if (Kind == ObservationKernels.Waterspout && parameters[i].y > .85f) continue;
                 Vector3 point = transform.TransformPoint(positions[i]);
                 Vector3 viewport = camera.WorldToViewportPoint(point);
                 // Keeps only points in front of the near plane and inside a 2.5% border on each

@@ -9,12 +9,12 @@ namespace Program.Tests.Lighthouse
         [Fact]
         public void KindIdsNameTheirCatalogEntries()
         {
-            Assert.Equal("aurora", ObservationKernels.Catalog[ObservationKernels.TropicalCyclone].Key);
-            Assert.Equal("meteors", ObservationKernels.Catalog[ObservationKernels.NonLinearWaves].Key);
-            Assert.Equal("waterspout", ObservationKernels.Catalog[ObservationKernels.VolatileSupercell].Key);
-            Assert.Equal("rift", ObservationKernels.Catalog[ObservationKernels.TurbulentStorm].Key);
-            Assert.Equal("lanterns", ObservationKernels.Catalog[ObservationKernels.CurrentsRiptide].Key);
-            Assert.Equal("bloom", ObservationKernels.Catalog[ObservationKernels.WhiteSquall].Key);
+            Assert.Equal("aurora", ObservationKernels.Catalog[ObservationKernels.Aurora].Key);
+            Assert.Equal("meteors", ObservationKernels.Catalog[ObservationKernels.Meteors].Key);
+            Assert.Equal("waterspout", ObservationKernels.Catalog[ObservationKernels.Waterspout].Key);
+            Assert.Equal("rift", ObservationKernels.Catalog[ObservationKernels.Whirlpool].Key);
+            Assert.Equal("lanterns", ObservationKernels.Catalog[ObservationKernels.ConvoyLanterns].Key);
+            Assert.Equal("bloom", ObservationKernels.Catalog[ObservationKernels.GlowingTide].Key);
             foreach (ObservationDefinition definition in ObservationKernels.Catalog)
                 Assert.Equal(5, definition.Weather.Length);
         }
@@ -23,13 +23,13 @@ namespace Program.Tests.Lighthouse
         public void KernelsShapeEachPhenomenon()
         {
             // A meteor shows only in the first 2.8 s of its 22 s cycle, offset 6.7 s per part.
-            Assert.NotEqual(Vector3.zero, ObservationKernels.Evaluate(ObservationKernels.NonLinearWaves, .5f, .5f, 1f, 30f));
-            Assert.Equal(new Vector3(0, 85, 0), ObservationKernels.Evaluate(ObservationKernels.NonLinearWaves, .5f, .5f, 1f, 35f));
+            Assert.NotEqual(Vector3.zero, ObservationKernels.Evaluate(ObservationKernels.Meteors, .5f, .5f, 1f, 30f));
+            Assert.Equal(new Vector3(0, 85, 0), ObservationKernels.Evaluate(ObservationKernels.Meteors, .5f, .5f, 1f, 35f));
             // The waterspout's column rises to the 545 m cloud base.
-            Assert.Equal(545f, ObservationKernels.Evaluate(ObservationKernels.VolatileSupercell, .3f, 1f, 0f, 18f).y, 2);
+            Assert.Equal(545f, ObservationKernels.Evaluate(ObservationKernels.Waterspout, .3f, 1f, 0f, 18f).y, 2);
             // The glowing tide and the whirlpool lie on the water.
-            Assert.InRange(ObservationKernels.Evaluate(ObservationKernels.WhiteSquall, .4f, .5f, 2f, 16f).y, 0f, .3f);
-            Assert.InRange(ObservationKernels.Evaluate(ObservationKernels.TurbulentStorm, .4f, .5f, 2f, 16f).y, -.1f, .5f);
+            Assert.InRange(ObservationKernels.Evaluate(ObservationKernels.GlowingTide, .4f, .5f, 2f, 16f).y, 0f, .3f);
+            Assert.InRange(ObservationKernels.Evaluate(ObservationKernels.Whirlpool, .4f, .5f, 2f, 16f).y, -.1f, .5f);
             Assert.Equal(Vector3.zero, ObservationKernels.Evaluate(99, .5f, .5f, 0f, 1f));
         }
 

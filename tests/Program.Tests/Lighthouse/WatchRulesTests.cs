@@ -96,11 +96,11 @@ namespace Program.Tests.Lighthouse
             CinematicEnvironment environment = CinematicEnvironment.Active;
             environment.SetWeather(CoastalWeather.Clear, true);
             environment.SetHour(12);
-            Assert.Equal((0f, 0f, 0f), (phenomena.Weight(ObservationKernels.TropicalCyclone), phenomena.Weight(ObservationKernels.VolatileSupercell), phenomena.Weight(phenomena.Effects.Length)));
+            Assert.Equal((0f, 0f, 0f), (phenomena.Weight(ObservationKernels.Aurora), phenomena.Weight(ObservationKernels.Waterspout), phenomena.Weight(phenomena.Effects.Length)));
             environment.SetHour(22);
-            Assert.Equal((1f, 1f), (phenomena.Weight(ObservationKernels.TropicalCyclone), phenomena.Weight(phenomena.Effects.Length)));
+            Assert.Equal((1f, 1f), (phenomena.Weight(ObservationKernels.Aurora), phenomena.Weight(phenomena.Effects.Length)));
             environment.SetWeather(CoastalWeather.Storm, true);
-            Assert.Equal((0f, 3f, 0f), (phenomena.Weight(ObservationKernels.TropicalCyclone), phenomena.Weight(ObservationKernels.VolatileSupercell), phenomena.Weight(phenomena.Effects.Length)));
+            Assert.Equal((0f, 3f, 0f), (phenomena.Weight(ObservationKernels.Aurora), phenomena.Weight(ObservationKernels.Waterspout), phenomena.Weight(phenomena.Effects.Length)));
         }
 
         [Fact]
