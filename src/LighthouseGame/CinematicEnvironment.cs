@@ -336,10 +336,9 @@ namespace LighthouseGame
             // The sine is zero at 06:00 and 18:00 and peaks at 12:00. Elevation therefore ranges
             // from +68 to -68 degrees.
             float elevation = Mathf.Sin((Hour - 6f) / 24f * Mathf.PI * 2f) * 68f;
-            // Despite its name, this value is 0 with the sun well below the horizon and 1 once
-            // elevation reaches 22 degrees. The moon, stars and horizon tint all fade out as it
-            // rises.
-            float night = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(-8f, 22f, elevation));
+            // This value is 0 with the sun well below the horizon and 1 once elevation reaches 22
+            // degrees. The moon, stars and horizon tint all fade out as it rises.
+            float daylight = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(-8f, 22f, elevation));
             // Фактическое направление и цвет светила отражают настоящую видимую высоту
             Sun.transform.rotation = Quaternion.Euler(elevation, (Hour - 18f) * 12f, 0f);
             Sun.intensity = Mathf.Lerp(0f, 85000f, Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(-3f, 14f, elevation))) * Mathf.Max(0.12f, sunDimmer);
@@ -349,7 +348,7 @@ namespace LighthouseGame
             // The moon is made brighter under heavy overcast. It ramps quadratically from 1.6 to
             // 18 as cloud density goes from 0.32 to 0.72.
             float moonIntensity = Mathf.Lerp(1.6f, 18f, overcast * overcast);
-            Moon.intensity = Mathf.Lerp(moonIntensity, 0f, night);
+            Moon.intensity = Mathf.Lerp(moonIntensity, 0f, daylight);
             Moon.color = new Color(0.72f, 0.83f, 1f);
             // Only the brighter of the sun and moon casts soft shadows and drives
             // RenderSettings.sun.
@@ -372,9 +371,9 @@ namespace LighthouseGame
             if (grade) { grade.colorFilter.Override(Color.Lerp(Color.white, new Color(0.76f, 0.86f, 1f), pale)); grade.saturation.value = Mathf.Lerp(-6f, -12f, pale); }
             sky.aerosolDensity.value = Mathf.Lerp(0.035f, 0.11f, 1f - sunDimmer);
             // Звёзды видны только ночью
-            sky.spaceEmissionMultiplier.value = Mathf.Lerp(0.075f, 0f, night);
+            sky.spaceEmissionMultiplier.value = Mathf.Lerp(0.075f, 0f, daylight);
             sky.spaceRotation.value = new Vector3(18f, Hour * 15f, 14f);
-            sky.horizonTint.value = Color.Lerp(new Color(0.72f, 0.85f, 1f), Color.white, night);
+            sky.horizonTint.value = Color.Lerp(new Color(0.72f, 0.85f, 1f), Color.white, daylight);
             clouds.densityMultiplier.value = CloudDensity;
             clouds.shapeFactor.value = cloudShape;
             clouds.erosionFactor.value = cloudErosion;
@@ -388,7 +387,7 @@ namespace LighthouseGame
             fog.baseHeight.value = Mathf.Lerp(-3f, 12f, fogginess);
             fog.maximumHeight.value = Mathf.Lerp(95f, 180f, fogginess);
             fog.tint.value = fogTint;
-            fog.albedo.value = Color.Lerp(new Color(0.65f, 0.74f, 0.8f), Color.white, night);
+            fog.albedo.value = Color.Lerp(new Color(0.65f, 0.74f, 0.8f), Color.white, daylight);
         }
 
         void ApplyWater()
