@@ -73,7 +73,7 @@ namespace LighthouseGame
         /// </summary>
         public string WeatherName => Presets == null || Presets.Length <= (int)Weather ? Weather.ToString() : Presets[(int)Weather].DisplayName;
         public string ClockLabel => Mathf.FloorToInt(Hour).ToString("00") + ":" + Mathf.FloorToInt(Hour % 1f * 60f).ToString("00");
-        public bool LightningActive => ((bool)Bolt && Bolt.OccupiesEventSlot) || Time.time < flashEnd;
+        public bool LightningActive => (Bolt && Bolt.OccupiesEventSlot) || Time.time < flashEnd;
 
         void Awake()
         {
@@ -256,8 +256,7 @@ namespace LighthouseGame
             }
             if (automatic && Time.time > nextWeather)
             {
-                int next = (int)(_scheduledWeather >= 0 ? (CoastalWeather)_scheduledWeather : Weather);
-                SetWeather((CoastalWeather)next);
+                SetWeather(ScheduledWeather);
                 ScheduleWeather();
             }
 
