@@ -103,7 +103,7 @@ namespace LighthouseGame
         public float LampLeverPosition { get { return _lampPump.Position; } }
         public int LampPumpCount { get { return _lampPump.CompletedStrokes; } }
         public float LampRepairProgress { get { return IsRepairingLamp ? _lampPump.Progress : 0f; } }
-        public float LampWarningRemaining { get { return Mathf.Max(0f,20f-Darkness); } }
+        public float LampWarningRemaining { get { return Mathf.Max(0f,BeaconMaintenance.WarningSeconds-Darkness); } }
         public bool LampNeedsRepair { get { return Running && !GameOver && Lamp <= 0f; } }
         public bool Busy { get { return IsRepairingLamp || Time.time < BusyUntil; } }
 
@@ -137,7 +137,7 @@ namespace LighthouseGame
             BeaconMaintenance.Tick(ref Lamp,ref Darkness,Time.deltaTime,repairing);
             // 20 seconds of darkness ends the run. LampWarningRemaining counts down to the same
             // limit.
-            if(Darkness>=20)EndRun("Не успели починить маяк.");
+            if(Darkness>=BeaconMaintenance.WarningSeconds)EndRun("Не успели починить маяк.");
         }
 
         void LateUpdate()
@@ -220,7 +220,7 @@ namespace LighthouseGame
             LightningBolt bolt=CinematicEnvironment.Active?CinematicEnvironment.Active.Bolt:null;
             SkyGhostShip ghost=Observations?Observations.Ghost:null;
             if(ghost&&ghost.VisibleIn(Player.View)){
-                int ghostBonus=Price("ghostship",240);
+                int ghostBonus=Price("ghostship",SkyGhostShip.Points);
                 int ghostCount;repeats["ghostship"]=(repeats.TryGetValue("ghostship",out ghostCount)?ghostCount:0)+1;
                 label=subjects.Count>0?label+" + призрачный корабль":"Небесный призрачный корабль";
                 if(subjects.Count==0)key="ghostship";
@@ -231,7 +231,7 @@ namespace LighthouseGame
             {
                 if(gull && gull.VisibleIn(Player.View))
                 {
-                    AddPhotoBonus(subjects,ref key,ref label,ref price,"gulls","Чайки",20);
+                    AddPhotoBonus(subjects,ref key,ref label,ref price,"gulls","Чайки",CoastalGull.PhotoPoints);
                     gull.HoldForPhoto();
                     break;
                 }
@@ -240,13 +240,13 @@ namespace LighthouseGame
             // concrete target which must be seen through the camera viewport.
             if(_weepingGirl && _weepingGirl.VisibleIn(Player.View))
             {
-                AddPhotoBonus(subjects,ref key,ref label,ref price,"weeping-girl","Дух плачущей девочки",500);
+                AddPhotoBonus(subjects,ref key,ref label,ref price,"weeping-girl","Дух плачущей девочки",WeepingGirlEncounter.PhotoPoints);
             }
             // Same concrete-target rule as the girl: only count the leap if the
             // creature is actually in frame when the shutter fires.
             if(_leviathan && _leviathan.VisibleIn(Player.View))
             {
-                AddPhotoBonus(subjects,ref key,ref label,ref price,"leviathan","Прыжок левиафана",1000);
+                AddPhotoBonus(subjects,ref key,ref label,ref price,"leviathan","Прыжок левиафана",LeviathanEncounter.PhotoPoints);
                 _leviathan.HoldForPhoto();
             }
             int lightningBonus=0;
@@ -335,7 +335,7 @@ namespace LighthouseGame
             {
                 // A repair can start only after the lamp has run out, after preparation, and
                 // before the darkness limit.
-                if(!LampNeedsRepair || Preparation>0 || Darkness>=20)return;
+                if(!LampNeedsRepair || Preparation>0 || Darkness>=BeaconMaintenance.WarningSeconds)return;
                 if(Vector3.Distance(Player.transform.position,station.transform.position)>LampRepairReach)return;
                 var mechanism=station.GetComponent<BeaconRepairMechanism>();
                 if(!mechanism||!mechanism.Ready)return;
