@@ -159,8 +159,8 @@ namespace LighthouseGame
             switch (e.keyCode)
             {
                 // Home and End jump to 88 and 108; any range limit beyond these is left to Tune.
-                case KeyCode.Home: next = 88f; break;
-                case KeyCode.End: next = 108f; break;
+                case KeyCode.Home: next = RadioTuning.Minimum; break;
+                case KeyCode.End: next = RadioTuning.Maximum; break;
                 case KeyCode.UpArrow: case KeyCode.RightArrow: next += .1f; break;
                 case KeyCode.DownArrow: case KeyCode.LeftArrow: next -= .1f; break;
                 case KeyCode.PageUp: next += 1f; break;

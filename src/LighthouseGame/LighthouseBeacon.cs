@@ -45,7 +45,7 @@ namespace LighthouseGame
             _lampIntensity = Director.LampLight ? Director.LampLight.intensity : 0f;
             var motor = Director.BeamLight.GetComponentInParent<BlockoutMotion>();
             if (motor && motor.Type == BlockoutMotion.MotionType.Spin)
-                motor.Strength = 360f / (28f * Mathf.Max(1f, _rotationPeriodSeconds));
+                motor.Strength = 360f / (BlockoutMotion.SpinDegreesPerSecond * Mathf.Max(1f, _rotationPeriodSeconds));
             _rotation = motor;
             // Cached as the base speed; LateUpdate scales it by the ending fade each frame.
             _rotationStrength = motor ? motor.Strength : 0f;

@@ -130,7 +130,7 @@ namespace LighthouseGame
             // The appearance roll happens once per day. Days before 4 pass 1 and later days pass a
             // random value in [0, 1].
             if (_session.Running && _appearance.Day != _session.Day)
-                _appearance.BeginDay(_session.Day, _session.Day >= 4 ? Random.value : 1);
+                _appearance.BeginDay(_session.Day, _session.Day >= WeepingGirlAppearance.FirstDay ? Random.value : 1);
             // During a run she starts hidden and unadmitted until LateUpdate finds a moment when
             // the camera cannot frame her.
             _admitted = !_session.Running; _figure.SetPositionAndRotation(_restPosition, _restRotation); _figure.gameObject.SetActive(_admitted); Pose(0);
