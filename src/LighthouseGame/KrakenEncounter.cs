@@ -301,11 +301,11 @@ public class KrakenEncounter : MonoBehaviour
         {
             // Arms 8 and 9 form the extra pair that only the colossal form uses. The octopus
             // collapses them to a point at the root with a near-zero radius.
-            var dir = a >= 8;
+            var extraArm = a >= 8;
             float local = Colossal ? 2.4f : 1;
             float side = a % 2 == 0 ? -1 : 1;
             float arc = (a / 2 - 1.5f) * (Colossal ? 9 : 4.2f);
-            if (dir) arc = side * 9;
+            if (extraArm) arc = side * 9;
             float edgeLift = a == 2 || a == 5 ? 2.5f : 0;
             float lift = edgeLift * local;
             Vector3 root = Director.Kraken.position + heading * new Vector3(side * (Colossal ? 4 : 2), 0, (a / 2 - 1.5f) * (Colossal ? 2.3f : 1.1f));
@@ -333,14 +333,14 @@ public class KrakenEncounter : MonoBehaviour
                     path[6] = boat.TransformPoint(new Vector3(-scale + 1.4f, 2.1f, wave + 4));
                 }
             }
-            if (Colossal && (a == 2 || a == 6 || dir))
+            if (Colossal && (a == 2 || a == 6 || extraArm))
             {
-                float tipHeight = dir ? Mathf.Lerp(29, 9, Smooth(36.8f, 44, t)) : 13.5f;
+                float tipHeight = extraArm ? Mathf.Lerp(29, 9, Smooth(36.8f, 44, t)) : 13.5f;
                 path[2] = boat.TransformPoint(new Vector3(-scale - 3, 4, arc - 5));
                 path[3] = boat.TransformPoint(new Vector3(-scale - 2, tipHeight * .8f, arc - 4));
-                path[4] = boat.TransformPoint(new Vector3(dir ? 1 : -scale + 1, tipHeight, arc));
-                path[5] = boat.TransformPoint(new Vector3(dir ? 2 : -scale + 3, tipHeight * .8f, arc + 5));
-                path[6] = boat.TransformPoint(new Vector3(dir ? -1 : -scale + 2, dir ? tipHeight * .68f : 6, arc + 3));
+                path[4] = boat.TransformPoint(new Vector3(extraArm ? 1 : -scale + 1, tipHeight, arc));
+                path[5] = boat.TransformPoint(new Vector3(extraArm ? 2 : -scale + 3, tipHeight * .8f, arc + 5));
+                path[6] = boat.TransformPoint(new Vector3(extraArm ? -1 : -scale + 2, extraArm ? tipHeight * .68f : 6, arc + 3));
             }
             for (int i = 0; i <= Seg; i++)
             {
@@ -349,12 +349,12 @@ public class KrakenEncounter : MonoBehaviour
                 Vector3 radial = new Vector3(Mathf.Cos(angle) * (u * 9) +
                     Mathf.Sin(u * 5 + t * .36f + a) * u * 2, Mathf.Sin(u * Mathf.PI) * 8 +
                     (Mathf.Sin(t * .55f + a) * .7f - 2) * u, Mathf.Sin(angle) * (u * 9) +
-                    Mathf.Cos(u * 4 + t * .42f + a) * u * 2) * local * (dir ? 1.45f : 1);
+                    Mathf.Cos(u * 4 + t * .42f + a) * u * 2) * local * (extraArm ? 1.45f : 1);
                 // Each arm blends from a free swaying pose to the wrapping spline. Arm a starts
                 // 0.16 s later than the one before, and Grip scales the blend, so arms never wrap
                 // when the ship escapes.
                 Vector3 sample = Vector3.Lerp(root + heading * radial, Curve(path, u), Smooth(29 + a * .16f, 35 + a * .16f, t) * Grip);
-                if (!Colossal && dir) sample = root;
+                if (!Colossal && extraArm) sample = root;
                 armSamples[a * (Seg + 1) + i] = sample;
             }
             for (int i = 0; i <= Seg; i++)
@@ -367,10 +367,10 @@ public class KrakenEncounter : MonoBehaviour
                 // where the cross product vanishes.
                 if (nx.sqrMagnitude < .1f) nx = Vector3.right;
                 var nz = Vector3.Cross(ahead, nx).normalized;
-                float radius = Mathf.Lerp(Colossal ? dir ? 1.65f : 2.1f : .9f, Colossal ? .18f : .11f, Mathf.Pow(u, .8f));
+                float radius = Mathf.Lerp(Colossal ? extraArm ? 1.65f : 2.1f : .9f, Colossal ? .18f : .11f, Mathf.Pow(u, .8f));
                 // A gaussian bulge near u = 0.87 thickens the tips of the colossal extra arms.
-                if (Colossal && dir) radius += Mathf.Exp(-Mathf.Pow((u - .87f) / .08f, 2)) * .8f;
-                if (!Colossal && dir) radius = .0001f;
+                if (Colossal && extraArm) radius += Mathf.Exp(-Mathf.Pow((u - .87f) / .08f, 2)) * .8f;
+                if (!Colossal && extraArm) radius = .0001f;
                 for (int j = 0; j <= Rad; j++)
                 {
                     float ring = j * Mathf.PI * 2 / Rad;
@@ -386,8 +386,7 @@ public class KrakenEncounter : MonoBehaviour
                 {
                     float offset = cupSide == 0 ? .22f : -.22f;
                     var outward = (nx + offset * nz).normalized;
-                    // This local center hides the encounter's center field inside this loop.
-                    var center = p + outward * radius;
+                    var cupCenter = p + outward * radius;
                     float cupSize = radius * .29f;
                     for (int ring = 0; ring <= 8; ring++)
                     for (int wall = 0; wall <= 4; wall++)
@@ -397,7 +396,7 @@ public class KrakenEncounter : MonoBehaviour
                         var ringNormal = ahead * Mathf.Cos(ringAngle) + nz * Mathf.Sin(ringAngle);
                         var normal = ringNormal * Mathf.Cos(wallAngle) + outward * Mathf.Sin(wallAngle);
                         int v = TubeVerts + cup * CupVerts + ring * 5 + wall;
-                        vertices[v] = world.MultiplyPoint3x4(center + ringNormal * cupSize * (1 + .33f * Mathf.Cos(wallAngle)) + outward * (cupSize * .33f * Mathf.Sin(wallAngle)));
+                        vertices[v] = world.MultiplyPoint3x4(cupCenter + ringNormal * cupSize * (1 + .33f * Mathf.Cos(wallAngle)) + outward * (cupSize * .33f * Mathf.Sin(wallAngle)));
                         normals[v] = world.MultiplyVector(normal).normalized;
                     }
                     cup++;
