@@ -214,10 +214,10 @@ namespace LighthouseGame
             var distance = delta.magnitude;
             // She must lie within 7° of the view centre and between 0.3 and 45 m away.
             if (distance < .3f || distance > MaximumDistance || Vector3.Angle(camera.transform.forward, delta) > 7) return false;
-            var editorCulled = camera.WorldToViewportPoint(target - Vector3.up * .7f).y;
+            var lowerY = camera.WorldToViewportPoint(target - Vector3.up * .7f).y;
             // If 0.85 m of body height spans under 1.2% of the viewport, she is too small on
             // screen to count as looked at.
-            if (Mathf.Abs(camera.WorldToViewportPoint(target + Vector3.up * .15f).y - editorCulled) < .012f) return false;
+            if (Mathf.Abs(camera.WorldToViewportPoint(target + Vector3.up * .15f).y - lowerY) < .012f) return false;
             var chest = target;
             var unobscured = 0;
             for (var i = 0; i < 3; i++)
@@ -340,10 +340,10 @@ namespace LighthouseGame
             // The eye shapes stay at zero until she is staring, then ease in over 0.8 s.
             var gazeTransition = Phase == EncounterPhase.Staring ? Mathf.SmoothStep(0, 1, _phaseTime / .8f) : 0;
             var local = _figure.InverseTransformDirection(direction);
-            var ordinaryYaw = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
+            var yaw = Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg;
             // Upward pitch saturates at 27° and downward at 17°; yaw saturates at 55°.
             var vertical = Mathf.Clamp(pitch / (pitch >= 0 ? 27 : 17), -1, 1);
-            var horizontal = Mathf.Clamp(ordinaryYaw / 55, -1, 1);
+            var horizontal = Mathf.Clamp(yaw / 55, -1, 1);
             // Keeps the combined look weights at or below 100% on diagonals.
             var directionLength = Mathf.Max(1, Mathf.Abs(vertical) + Mathf.Abs(horizontal));
             vertical /= directionLength;
