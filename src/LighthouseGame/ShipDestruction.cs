@@ -99,10 +99,10 @@ namespace LighthouseGame
                     // gap from the sampled surface.
                     if(t>=settle){FloatingCount++;LargestWaveError=Mathf.Max(LargestWaveError,Mathf.Abs(pose.y-wave));
                         if(p.Mast){var upright=heading*Quaternion.Euler(90,side*(12+p.Index*13),0)*p.RelativeRotation;rot=Quaternion.Slerp(rot,upright,Mathf.SmoothStep(0,1,Mathf.Clamp01((t-settle)/3f)));}
-                        float r=Sample(pose+heading*Vector3.forward*2), f=Sample(pose-heading*Vector3.forward*2), rs=Sample(pose+heading*Vector3.right*2), ls=Sample(pose-heading*Vector3.right*2);
+                        float ahead=Sample(pose+heading*Vector3.forward*2), astern=Sample(pose-heading*Vector3.forward*2), rs=Sample(pose+heading*Vector3.right*2), ls=Sample(pose-heading*Vector3.right*2);
                         // Slopes are sampled 2 units either side, a 4 unit baseline, so the tilt
                         // follows the wave under the piece.
-                        rot=Quaternion.AngleAxis(Mathf.Atan2(rs-ls,4)*Mathf.Rad2Deg,heading*Vector3.forward)*Quaternion.AngleAxis(-Mathf.Atan2(r-f,4)*Mathf.Rad2Deg,heading*Vector3.right)*rot;}
+                        rot=Quaternion.AngleAxis(Mathf.Atan2(rs-ls,4)*Mathf.Rad2Deg,heading*Vector3.forward)*Quaternion.AngleAxis(-Mathf.Atan2(ahead-astern,4)*Mathf.Rad2Deg,heading*Vector3.right)*rot;}
                         // From 78 s on, the floating wreckage sinks.
                         pose.y-=Mathf.SmoothStep(0,12,Mathf.Clamp01((clock-78)/10));
                 } p.T.SetPositionAndRotation(pose,rot);
