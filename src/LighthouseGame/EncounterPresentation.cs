@@ -21,7 +21,7 @@ namespace LighthouseGame
         /// </summary>
         int[] sounds = { 7, 0, 4, 5, 1, 2, 1, 3, 4, 6, 7 };
         AudioSource[] voices;
-        int voice;
+        int nextVoice;
         float drip;
 
         void Awake()
@@ -81,12 +81,12 @@ namespace LighthouseGame
                     Vector3 point = center + heading * new Vector3(i % 2 == 0 ? -6 : 6, 2, (i % 3 - 1) * 11) * (colossal ? 1 : .4f);
                     // Eight voices are reused round-robin, so a ninth overlapping cue cuts the
                     // oldest sound off.
-                    if (Clips != null && Clips.Length > sounds[i] && Clips[sounds[i]]) { var source = voices[voice++ % voices.Length]; source.transform.position = point; source.clip = Clips[sounds[i]]; source.pitch = colossal ? Random.Range(.91f,1.02f) : Random.Range(1.15f,1.3f); var ambience = CinematicEnvironment.Active ? CinematicEnvironment.Active.Ambience : null; source.volume = (colossal?0.82f:0.55f)*(ambience?ambience.EffectsVolume:1); source.Play(); AudioCues++; }
+                    if (Clips != null && Clips.Length > sounds[i] && Clips[sounds[i]]) { var source = voices[nextVoice++ % voices.Length]; source.transform.position = point; source.clip = Clips[sounds[i]]; source.pitch = colossal ? Random.Range(.91f,1.02f) : Random.Range(1.15f,1.3f); var ambience = CinematicEnvironment.Active ? CinematicEnvironment.Active.Ambience : null; source.volume = (colossal?0.82f:0.55f)*(ambience?ambience.EffectsVolume:1); source.Play(); AudioCues++; }
                     Burst(point, colossal ? 95 : 40, colossal ? 12 : 6); SurfaceBursts++;
                 }
             // Between 20 and 60 seconds a small splash circles the centre about 11 times per
             // second.
-            if (clock > 20 && clock < 60) { drip += Time.deltaTime; if (drip > .09f) { drip = 0; float angle = clock * 2.3f; Vector3 rain = center + new Vector3(Mathf.Cos(angle) * 14, 2, Mathf.Sin(angle) * 12); Burst(rain, 3, 3); } }
+            if (clock > 20 && clock < 60) { drip += Time.deltaTime; if (drip > .09f) { drip = 0; float angle = clock * 2.3f; Vector3 splash = center + new Vector3(Mathf.Cos(angle) * 14, 2, Mathf.Sin(angle) * 12); Burst(splash, 3, 3); } }
             last = clock;
         }
 
