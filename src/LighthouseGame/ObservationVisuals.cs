@@ -41,7 +41,7 @@ namespace LighthouseGame
             positions = new Vector3[count];
             parameters = new Vector3[count];
             var uv = new Vector2[count];
-            var bounds = new Vector2[count];
+            var uv2 = new Vector2[count];
             var triangles = new List<int>(definition.Parts * definition.U * definition.V * 6);
             int vertex = 0;
             for (int part = 0; part < definition.Parts; part++)
@@ -52,7 +52,7 @@ namespace LighthouseGame
                     {
                         parameters[vertex] = new Vector3((float)i / definition.U, (float)j / definition.V, part);
                         uv[vertex] = new Vector2(parameters[vertex].x, parameters[vertex].y);
-                        bounds[vertex] = new Vector2(part, 0f);
+                        uv2[vertex] = new Vector2(part, 0f);
                         vertex++;
                     }
                 for (int i = 0; i < definition.U; i++)
@@ -68,7 +68,7 @@ namespace LighthouseGame
             }
             mesh = new Mesh { name = definition.Key + " · animated ribbon mesh" };
             mesh.MarkDynamic();
-            mesh.vertices = positions; mesh.uv = uv; mesh.uv2 = bounds;
+            mesh.vertices = positions; mesh.uv = uv; mesh.uv2 = uv2;
             mesh.SetTriangles(triangles, 0);
             // A large fixed bounds set before the first Evaluate keeps the renderer from being
             // culled; Evaluate then recalculates it each time.
