@@ -55,14 +55,14 @@ namespace LighthouseGame
             float w = contentRect.width, h = contentRect.height; if (w <= 20) return;
             var p = context.painter2D;
             float left = 10, right = w - 10, center = h * .5f;
-            float value01 = Mathf.Lerp(left, right, Mathf.InverseLerp(lowValue, highValue, value));
+            float valueX = Mathf.Lerp(left, right, Mathf.InverseLerp(lowValue, highValue, value));
             // Short graduations, orange up to the current value, plus longer major marks.
             int minor = Mathf.Max(8, Mathf.RoundToInt((right - left) / 8.6f));
             p.lineWidth = 3.5f;
             for (int i = 0; i <= minor; i++)
             {
                 float x = Mathf.Lerp(left, right, i / (float)minor);
-                p.strokeColor = x <= value01 ? Orange : new Color(.83f, .82f, .76f, .42f);
+                p.strokeColor = x <= valueX ? Orange : new Color(.83f, .82f, .76f, .42f);
                 p.BeginPath(); p.MoveTo(new Vector2(x, center - 5)); p.LineTo(new Vector2(x, center + 5)); p.Stroke();
             }
             p.lineWidth = 1.3f; p.strokeColor = new Color(.96f, .94f, .86f, .75f);
@@ -73,7 +73,7 @@ namespace LighthouseGame
             }
             // The pointer is a downward triangle whose tip sits on the tick tops at the current
             // value.
-            p.fillColor = Orange; p.BeginPath(); p.MoveTo(new Vector2(value01 - 10, center - 24)); p.LineTo(new Vector2(value01 + 10, center - 24)); p.LineTo(new Vector2(value01, center - 5)); p.ClosePath(); p.Fill();
+            p.fillColor = Orange; p.BeginPath(); p.MoveTo(new Vector2(valueX - 10, center - 24)); p.LineTo(new Vector2(valueX + 10, center - 24)); p.LineTo(new Vector2(valueX, center - 5)); p.ClosePath(); p.Fill();
         }
     }
 
