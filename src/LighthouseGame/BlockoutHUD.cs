@@ -303,13 +303,13 @@ namespace LighthouseGame
         }
         void RenderObject()
         {
-            var obj=Session.IsRepairingLamp?Session.RepairStation:Player.Focused;
-            bool visible=obj&&!Session.GameOver&&!Player.IsInspecting&&!Session.IsRepairingLamp;
-            bool door=visible&&obj.Kind==BlockoutInteractable.Station.Door;Show("door",door);Show("world-card",visible&&!door);
+            var station=Session.IsRepairingLamp?Session.RepairStation:Player.Focused;
+            bool visible=station&&!Session.GameOver&&!Player.IsInspecting&&!Session.IsRepairingLamp;
+            bool door=visible&&station.Kind==BlockoutInteractable.Station.Door;Show("door",door);Show("world-card",visible&&!door);
             if(!visible)return;
-            if(door){Text("door-label",obj.Open?"— Закрыть дверь":"— Открыть дверь");return;}
+            if(door){Text("door-label",station.Open?"— Закрыть дверь":"— Открыть дверь");return;}
             string title,description,action,duration,icon;
-            switch(obj.Kind)
+            switch(station.Kind)
             {
                 case BlockoutInteractable.Station.Lamp:title="Лампа маяка";icon="lamp";action=Session.IsRepairingLamp?"Ремонт маяка…":Session.LampNeedsRepair?"Починить маяк":"Ремонт не требуется";duration="";description=Session.IsRepairingLamp?"Мышь влево-вправо — 5 подкачиваний. Esc — выйти.":"Частое мигание предупреждает о поломке через 20 секунд. Во время ремонта отсчёт приостановлен.";break;
                 case BlockoutInteractable.Station.Radio:title="Радиостанция";icon="radio";action="Настроить радио";duration="";description="";break;
@@ -319,7 +319,7 @@ namespace LighthouseGame
             Text("object-title",title);Text("object-description",description);Show("object-description",!string.IsNullOrEmpty(description));Text("object-action-label",action);Text("object-duration",duration);
             // The lamp action needs a pending repair and the preparation phase to be over. The
             // other stations only need the session to be idle.
-            _root.Q<Image>("object-icon").image=Icon(icon);_root.Q<Button>("object-action").SetEnabled(!Session.Busy&&!Session.Sleeping&&(obj.Kind!=BlockoutInteractable.Station.Lamp||(Session.LampNeedsRepair&&Session.Preparation<=0)));
+            _root.Q<Image>("object-icon").image=Icon(icon);_root.Q<Button>("object-action").SetEnabled(!Session.Busy&&!Session.Sleeping&&(station.Kind!=BlockoutInteractable.Station.Lamp||(Session.LampNeedsRepair&&Session.Preparation<=0)));
             RenderRepairProgress();
         }
         void Tip(string name,string title,string copy,string footer)
