@@ -779,8 +779,8 @@ namespace LighthouseGame
                 float movementProgress = CameraMovementProgress;
                 // Moves from the resting viewport spot to the screen centre at 0.08 depth as
                 // aiming progresses. Walk bob fades out at the same rate.
-                var restingViewport = Vector3.Lerp(_restingEyeViewport, new Vector3(0.5f, 0.5f, 0.08f), movementProgress);
-                var eyePosition = View.transform.InverseTransformPoint(View.ViewportToWorldPoint(restingViewport)) - _cameraEyeOffset
+                var eyeViewport = Vector3.Lerp(_restingEyeViewport, new Vector3(0.5f, 0.5f, 0.08f), movementProgress);
+                var eyePosition = View.transform.InverseTransformPoint(View.ViewportToWorldPoint(eyeViewport)) - _cameraEyeOffset
                                   + new Vector3(0f, walk * (1f - movementProgress), -kick * 0.065f);
                 HeldCamera.localPosition = eyePosition;
                 HeldCamera.localRotation = Quaternion.Euler(-kick * 9f, 0f, Mathf.Sin(Time.time * 1.7f) * 0.6f);
