@@ -36,7 +36,7 @@ namespace LighthouseGame
             properties.SetFloat("_Opacity",Opacity);foreach(var r in Surfaces)if(r)r.SetPropertyBlock(properties);
             // Wisps are laid out at x offsets of -1.8, 0 and 1.8 for the first three, trailing 8
             // to 48 units behind as they fade to clear.
-            for(int w=0;w<Wisps.Length;w++){var line=Wisps[w];line.enabled=Showing;line.startColor=new Color(.14f,.67f,.69f,Opacity*.22f);line.endColor=new Color(.12f,.34f,.54f,0);for(int i=0;i<this.line.Length;i++){float u=i/(float)(this.line.Length-1);this.line[i]=Vessel.TransformPoint(new Vector3((w-1)*1.8f+Mathf.Sin(u*10+age*.7f+w)*u*2,-.7f-u*3,8+u*40));}line.SetPositions(this.line);}
+            for(int w=0;w<Wisps.Length;w++){var wisp=Wisps[w];wisp.enabled=Showing;wisp.startColor=new Color(.14f,.67f,.69f,Opacity*.22f);wisp.endColor=new Color(.12f,.34f,.54f,0);for(int i=0;i<line.Length;i++){float u=i/(float)(line.Length-1);line[i]=Vessel.TransformPoint(new Vector3((w-1)*1.8f+Mathf.Sin(u*10+age*.7f+w)*u*2,-.7f-u*3,8+u*40));}wisp.SetPositions(line);}
         }
         /// <summary>
         /// Below 0.2 opacity the ship is too faint to count as photographed, whatever the camera
