@@ -198,7 +198,7 @@ namespace LighthouseGame
                 for (int index = 0; index < _dials.Length; index++)
                     _dials[index].localRotation = _dialRest[index] *
                         Quaternion.Euler(0f, 0f, Mathf.Lerp(-125f, 125f,
-                            (Frequency - 88f) / 20f));
+                            (Frequency - RadioTuning.Minimum) / (RadioTuning.Maximum - RadioTuning.Minimum)));
             Changed?.Invoke();
         }
 
