@@ -295,7 +295,7 @@ public class KrakenEncounter : MonoBehaviour
         if (!mesh || !Director.KrakenVisible) { if (arms) arms.enabled = false; return; }
         arms.enabled = true;
         float scale = Colossal ? 6.3f : 2.4f;
-        var world = Director.Kraken.worldToLocalMatrix;
+        var worldToLocal = Director.Kraken.worldToLocalMatrix;
         int cup = 0;
         for (int a = 0; a < 10; a++)
         {
@@ -376,8 +376,8 @@ public class KrakenEncounter : MonoBehaviour
                     float ring = j * Mathf.PI * 2 / Rad;
                     var normal = nx * Mathf.Cos(ring) + nz * Mathf.Sin(ring);
                     int v = (a * (Seg + 1) + i) * (Rad + 1) + j;
-                    vertices[v] = world.MultiplyPoint3x4(p + normal * radius);
-                    normals[v] = world.MultiplyVector(normal).normalized;
+                    vertices[v] = worldToLocal.MultiplyPoint3x4(p + normal * radius);
+                    normals[v] = worldToLocal.MultiplyVector(normal).normalized;
                 }
                 // Cups sit on segments 6, 9, ..., 57: 18 rows times 2 sides times 10 arms, which
                 // makes 360, equal to CupCount. Changing this range overruns the cup vertices.
@@ -396,8 +396,8 @@ public class KrakenEncounter : MonoBehaviour
                         var ringNormal = ahead * Mathf.Cos(ringAngle) + nz * Mathf.Sin(ringAngle);
                         var normal = ringNormal * Mathf.Cos(wallAngle) + outward * Mathf.Sin(wallAngle);
                         int v = TubeVerts + cup * CupVerts + ring * 5 + wall;
-                        vertices[v] = world.MultiplyPoint3x4(cupCenter + ringNormal * cupSize * (1 + .33f * Mathf.Cos(wallAngle)) + outward * (cupSize * .33f * Mathf.Sin(wallAngle)));
-                        normals[v] = world.MultiplyVector(normal).normalized;
+                        vertices[v] = worldToLocal.MultiplyPoint3x4(cupCenter + ringNormal * cupSize * (1 + .33f * Mathf.Cos(wallAngle)) + outward * (cupSize * .33f * Mathf.Sin(wallAngle)));
+                        normals[v] = worldToLocal.MultiplyVector(normal).normalized;
                     }
                     cup++;
                 }
