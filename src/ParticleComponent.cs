@@ -10,7 +10,7 @@ public class ParticleComponent : ExploderComponent {
 	{
 		// Each call spawns a new container and scales the speed, size and transform of every child
 		// particle system.
-		ParticleSystem[] particles = ((GameObject)Instantiate(explosionEffectsContainer, transform.position, Quaternion.identity)).GetComponentsInChildren<ParticleSystem>();
+		ParticleSystem[] particles = Instantiate(explosionEffectsContainer, transform.position, Quaternion.identity).GetComponentsInChildren<ParticleSystem>();
 		foreach (ParticleSystem particle in particles) {
 			particle.startSpeed *=scale;
 			particle.startSize *= scale;
