@@ -59,8 +59,6 @@ public class Antenne : MonoBehaviour
 
         while (elapsed < animationDuration)
         {
-
-            float st = elapsed / animationDuration;
             elapsed += Time.deltaTime;
             yield return null;
         }

@@ -11,7 +11,6 @@ public class trackPlayer : MonoBehaviour
         // The target is taken into parent space so the rotation fits localRotation.
         Quaternion toRotation = Quaternion.LookRotation(transform.parent != null ? transform.parent.InverseTransformPoint(transToTrack.position) - transform.localPosition : transToTrack.position - transform.position);
 
-        Vector3 p = transform.localEulerAngles;
         float y = toRotation.eulerAngles.y;
         float yLimitUnder = 270f;
         float yLimitOver = 80f;
