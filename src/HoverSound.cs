@@ -39,13 +39,13 @@ public class HoverSound : MonoBehaviour
 
         // Get the camera rect in pixel coordinates
         Rect rect = cam.rect;
-        Vector2 camRectSize = new Vector2(
+        Vector2 screenPoint = new Vector2(
             Mathf.Lerp(rect.xMin * Screen.width, rect.xMax * Screen.width, normalizedMousePos.x),
             Mathf.Lerp(rect.yMin * Screen.height, rect.yMax * Screen.height, normalizedMousePos.y)
         );
 
         // Create the ray
-        Ray ray = cam.ScreenPointToRay(camRectSize);
+        Ray ray = cam.ScreenPointToRay(screenPoint);
 
         // Debug visualization
         Debug.DrawRay(ray.origin, ray.direction * 100f, debugRayColor);
