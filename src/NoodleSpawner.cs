@@ -9,11 +9,11 @@ public class NoodleSpawner : MonoBehaviour
         // does nothing.
         Noodles[] noodles = FindObjectsByType<Noodles>(FindObjectsSortMode.None);
 
-        int j = Random.Range(0, noodles.Length);
+        int keptIndex = Random.Range(0, noodles.Length);
         
         for (int i = 0; i < noodles.Length; i++)
         {   
-            if (i != j)
+            if (i != keptIndex)
             {
                 Destroy(noodles[i].gameObject);
             }
