@@ -279,10 +279,10 @@ public class playerMovement : MonoBehaviour
         springJoint.breakForce = 1000f;
         springJoint.breakTorque = 1000f;
 
-        Rigidbody rb = go.GetComponent<Rigidbody>();
+        Rigidbody grabbedBody = go.GetComponent<Rigidbody>();
         // High damping stops the held object swinging and spinning around the anchor.
-        rb.angularDamping = 20f;
-        rb.linearDamping = 10f;
+        grabbedBody.angularDamping = 20f;
+        grabbedBody.linearDamping = 10f;
 
         currentlyGrabbed = go;
 
