@@ -448,10 +448,10 @@ public class playerMovement : MonoBehaviour
         if (Game.inMenu || locked)
             return;
 
-        Vector2 move = inputs.Player.Look.ReadValue<Vector2>();
+        Vector2 lookDelta = inputs.Player.Look.ReadValue<Vector2>();
         // 0.002 scales raw mouse delta; sensitivity 100 gives 0.2 degrees per unit of movement.
-        float mouseX = move.x * mouseSensitivity * 0.002f;
-        float mouseY = move.y * mouseSensitivity * 0.002f;
+        float mouseX = lookDelta.x * mouseSensitivity * 0.002f;
+        float mouseY = lookDelta.y * mouseSensitivity * 0.002f;
 
         xRotation -= mouseY;
         // Vertical look is limited to straight up and straight down.
