@@ -25,7 +25,7 @@ public class soundFlicker : MonoBehaviour
     /// <summary>
     /// The table is spread over 3.375 s of audio, so each of its 81 entries lasts about 0.042 s.
     /// </summary>
-    float time = 3.375f;
+    float tableDuration = 3.375f;
     float delay = 1f;
     Light lightSource;
     float intensity;
@@ -53,7 +53,7 @@ public class soundFlicker : MonoBehaviour
             audioSource.Play();
         }
         // At audio time 1.6875 s the index is 40.5, reading entry 40.
-        index = audioSource.time / time * volumeArray.Length;
+        index = audioSource.time / tableDuration * volumeArray.Length;
 
         // Past the table end the full intensity is restored, the menu enabled and this component
         // removed.
