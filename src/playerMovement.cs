@@ -279,10 +279,10 @@ public class playerMovement : MonoBehaviour
         springJoint.breakForce = 1000f;
         springJoint.breakTorque = 1000f;
 
-        Rigidbody rb = go.GetComponent<Rigidbody>();
+        Rigidbody grabbedBody = go.GetComponent<Rigidbody>();
         // High damping stops the held object swinging and spinning around the anchor.
-        rb.angularDamping = 20f;
-        rb.linearDamping = 10f;
+        grabbedBody.angularDamping = 20f;
+        grabbedBody.linearDamping = 10f;
 
         currentlyGrabbed = go;
 
@@ -448,10 +448,10 @@ public class playerMovement : MonoBehaviour
         if (Game.inMenu || locked)
             return;
 
-        Vector2 move = inputs.Player.Look.ReadValue<Vector2>();
+        Vector2 lookDelta = inputs.Player.Look.ReadValue<Vector2>();
         // 0.002 scales raw mouse delta; sensitivity 100 gives 0.2 degrees per unit of movement.
-        float mouseX = move.x * mouseSensitivity * 0.002f;
-        float mouseY = move.y * mouseSensitivity * 0.002f;
+        float mouseX = lookDelta.x * mouseSensitivity * 0.002f;
+        float mouseY = lookDelta.y * mouseSensitivity * 0.002f;
 
         xRotation -= mouseY;
         // Vertical look is limited to straight up and straight down.
