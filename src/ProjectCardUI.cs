@@ -100,21 +100,21 @@ public class ProjectCardUI : MonoBehaviour
     // ================== RELATÓRIO ==================
     public void OpenReport()
     {
-        string basePath = Path.Combine(
+        string reportPath = Path.Combine(
             Application.persistentDataPath,
             "Projects",
             projectData.folderName,
             "report.pdf"
         );
 
-        if (!File.Exists(basePath))
+        if (!File.Exists(reportPath))
         {
             Debug.LogWarning("Relatório não encontrado.");
             return;
         }
 
-        Application.OpenURL("file://" + basePath);
-        Debug.Log("Abrindo relatório: " + basePath);
+        Application.OpenURL("file://" + reportPath);
+        Debug.Log("Abrindo relatório: " + reportPath);
     }
 
     // ================== STATUS ==================
