@@ -48,9 +48,7 @@ public class ImportProjectManager : MonoBehaviour
         if (paths.Length == 0)
             return;
 
-        string zipPath = paths[0];
-
-        ImportProject(zipPath);
+        ImportProject(paths[0]);
     }
 
     private void OnImportCancel()
