@@ -198,7 +198,7 @@ namespace LighthouseGame
                 for (int index = 0; index < _dials.Length; index++)
                     _dials[index].localRotation = _dialRest[index] *
                         Quaternion.Euler(0f, 0f, Mathf.Lerp(-125f, 125f,
-                            (Frequency - RadioTuning.Minimum) / (RadioTuning.Maximum - RadioTuning.Minimum)));
+                            Mathf.InverseLerp(RadioTuning.Minimum, RadioTuning.Maximum, Frequency)));
             Changed?.Invoke();
         }
 
