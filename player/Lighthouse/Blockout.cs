@@ -244,7 +244,7 @@ namespace Player.Lighthouse
         /// <summary>
         /// A fleet of the four coastal vessels (cutter, frigate, barque, steamer), one shown at a
         /// time, floating on the ocean. The boat's sailing ships break apart: intact and broken
-        /// canvas, masts, hull halves and deck planks that ShipDestruction releases.
+        /// canvas, masts, three hull pieces and deck planks that ShipDestruction releases.
         /// </summary>
         private static CoastalFleet Fleet(string name, Vector3 position, bool destructible)
         {
@@ -268,9 +268,9 @@ namespace Player.Lighthouse
             Shape("Deckhouse", vessel.transform, new Vector3(0, height + 1, -length * .3f), new Vector3(width * .5f, 2, length * .15f), s_Wood);
             if (destructible)
             {
-                vessel.AddComponent<ShipDestruction>().Vessel = vessel.transform;
-                Shape("BREAK_Hull_Bow", vessel.transform, new Vector3(0, height * .5f, length * .25f), new Vector3(width, height, length * .5f), s_Iron);
-                Shape("BREAK_Hull_Stern", vessel.transform, new Vector3(0, height * .5f, -length * .25f), new Vector3(width, height, length * .5f), s_Iron);
+                vessel.AddComponent<ShipDestruction>().Vessel = fleet;
+                string[] hull = { "BREAK_Hull_Bow", "BREAK_Hull_Waist", "BREAK_Hull_Stern" };
+                for (int i = 0; i < hull.Length; i++) Shape(hull[i], vessel.transform, new Vector3(0, height * .5f, (1 - i) * length / 3), new Vector3(width, height, length / 3), s_Iron);
                 for (int i = 1; i <= 3; i++) Shape("BREAK_Deck_" + i, vessel.transform, new Vector3(0, height + .2f, (i - 2) * length * .2f), new Vector3(width * .8f, .3f, 2), s_Wood);
                 Transform broken = Node("STATE_Broken", vessel.transform, Vector3.zero).transform;
                 Shape("Torn canvas", broken, new Vector3(0, height + 4, 0), new Vector3(width, 3, .2f), s_Canvas);

@@ -74,6 +74,26 @@ namespace Program.Tests.Lighthouse
         }
 
         [Fact]
+        public void L23_TheBrokenShipAndItsWreckAreStillPhotographed()
+        {
+            Play();
+            var encounter = Find<KrakenEncounter>();
+            // The storm rises as the keeper sleeps into a night on which the kraken comes for the ship.
+            Session.DayBegan += () => { if (encounter.Colossal && Session.Director.WillEat) CinematicEnvironment.Active.SetWeather(CoastalWeather.Storm, true); };
+            for (int night = 0; night < 20 && !(Session.Storm && encounter.Colossal && Session.Director.WillEat); night++) SleepToNextDay();
+            Run("aim Observation point");
+            Assert.True(Keep(() => encounter.Clock > 38, 90));
+            Assert.True(encounter.Destruction.Broken);
+            Run("aim Colossal body", "press right", "wait 0.3", "click", "lift right");
+            Assert.Contains(Session.Shots.Last().Subjects, s => s.Key == "feast");
+
+            Assert.True(Keep(() => encounter.Clock > 62, 30));
+            Run("aim BREAK_Mast_1", "press right", "wait 0.3", "click", "lift right");
+            Assert.Contains(Session.Shots.Last().Subjects, s => s.Key == "wreck");
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void L24_FromTheSixthDayTheLeviathanBreachesAndIsWorthAThousand()
         {
             Play();
