@@ -80,7 +80,7 @@ namespace Program.Tests.Lighthouse
             var encounter = Find<KrakenEncounter>();
             // The storm rises as the keeper sleeps into a night on which the kraken comes for the ship.
             Session.DayBegan += () => { if (encounter.Colossal && Session.Director.WillEat) CinematicEnvironment.Active.SetWeather(CoastalWeather.Storm, true); };
-            for (int night = 0; night < 20 && !(Session.Storm && encounter.Colossal && Session.Director.WillEat); night++) SleepToNextDay();
+            SleepUntil(2, () => Session.Storm && encounter.Colossal && Session.Director.WillEat);
             Run("aim Observation point");
             Assert.True(Keep(() => encounter.Clock > 38, 90));
             Assert.True(encounter.Destruction.Broken);
